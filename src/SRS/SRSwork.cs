@@ -5,7 +5,6 @@ using System.Web;
 using System.Net;
 using System.IO;
 using System.Text;
-using SpmsUtils;
 using System.Xml;
 using System.Xml.Schema;
 using System.Security.Cryptography.X509Certificates;
@@ -319,7 +318,7 @@ namespace WEB2API
                         responseFromServer = String.Empty;
 
                         HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create("https://api.myallocator.com/pms/v201804/json/RoomList");
-                        TLSValidator.OverrideValidation();
+                        WEB2API.TLSValidator.OverrideValidation();
                         http.ServerCertificateValidationCallback = ValidateServerCertificate;
                         http.ProtocolVersion = HttpVersion.Version10;
                         http.Method = "POST";
@@ -424,7 +423,7 @@ namespace WEB2API
             RateRule.GetIntegratorCodes(SdlDB.ChannelID.MYAllocator, -1);
 
             HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create("https://api.myallocator.com/pms/v201804/json/PropertyList");
-            TLSValidator.OverrideValidation();
+            WEB2API.TLSValidator.OverrideValidation();
             http.ServerCertificateValidationCallback = ValidateServerCertificate;
             http.ProtocolVersion = HttpVersion.Version10;
             http.Method = "POST";
@@ -543,7 +542,7 @@ namespace WEB2API
                 SPMS2CRS.SdlDB.WriteLog(HideSecret(jsonText, pPassword), -1, SdlDB.LogType.MYALLOCATOR, false);
 
                 HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create("https://api.myallocator.com/pms/v201408/json/VendorSet");
-                TLSValidator.OverrideValidation();
+                WEB2API.TLSValidator.OverrideValidation();
                 http.ServerCertificateValidationCallback = ValidateServerCertificate;
                 http.KeepAlive = false;
                 http.ProtocolVersion = HttpVersion.Version10;

@@ -4,16 +4,11 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Data;
-using Apirouter;
-using Interfaces;
-using SHDOrganisation;
-using SHI;
 using SPMS2CRS;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
 using System.Net;
-using SHDClasses.Admin;
 
 namespace WEB2API
 {
@@ -114,7 +109,7 @@ namespace WEB2API
                 #endregion
 
                 List<ExtraHeader> extraHeaders = new List<ExtraHeader>();
-                extraHeaders.Add(new ExtraHeader("Authorization", "Basic " + WEB2API.getAuthentication(null,(int)SdlChannel.Channels.Booking_Com,true,Prop.HotelCode)));
+                extraHeaders.Add(new ExtraHeader("Authorization", "Basic " + WEB2API.getAuthentication(new SdlVenue(),(int)SdlChannel.Channels.Booking_Com,true,Prop.HotelCode)));
 
                 string Response = WEB2API.doWebRequest(new RequestStruct() { HotelCode = Prop.HotelCode, Data =Request.ToString(),ChannelID = (int)SdlChannel.Channels.Booking_Com, VenueID = Prop.VenueID, URL = mStatusURL, ExtraHeaders = extraHeaders, Method = "POST", ContentType = "application/x-www-form-urlencoded", LogType = WEB2API.GetLogType((int)SdlChannel.Channels.Booking_Com) });
                 if (string.IsNullOrEmpty(Response) || !Response.ToLower().Contains("success") || Response.ToLower().Contains("error"))
@@ -159,7 +154,7 @@ namespace WEB2API
             List<object> LegalEntities = new List<object>();
             try
             {
-                Response = WEB2API.doWebRequest(null, string.Empty, string.Empty, (int)SdlChannel.Channels.Booking_Com, mGetLegalEntitiesURL, false);
+                Response = WEB2API.doWebRequest(new SdlVenue(), string.Empty, string.Empty, (int)SdlChannel.Channels.Booking_Com, mGetLegalEntitiesURL, false);
 
                 if (!string.IsNullOrEmpty(Response))
                 {
@@ -197,15 +192,6 @@ namespace WEB2API
 
         }
 
-     public struct BookingComLegalEntity
-     {
-         public string LegalEntityid;
-         public string Email;
-         public string CompanyName;
-         public string City;
-         public string Country;
-         public int NumberOfProperties;
-     }
 
 
 
@@ -217,7 +203,7 @@ namespace WEB2API
          List < BookingComLegalEntity > LegalEntities = new List<BookingComLegalEntity>();
          try
          {
-             Response = WEB2API.doWebRequest(null, string.Empty, string.Empty, (int)SdlChannel.Channels.Booking_Com, mGetLegalEntitiesURL, false);
+             Response = WEB2API.doWebRequest(new SdlVenue(), string.Empty, string.Empty, (int)SdlChannel.Channels.Booking_Com, mGetLegalEntitiesURL, false);
 
              if (!string.IsNullOrEmpty(Response))
              {

@@ -11,7 +11,7 @@ namespace WEB2API
     /// <summary>
     /// Channel Specific Implementation of the Web API.
     /// </summary>
-    public partial class BookingCom
+    public partial class BookingCom : WEB2API
     {
         private static bool CreateUpdateProperty(SdlVenue pVenue, ref ChannelProperty pChannelProperty, string pGeneralFirstname, string pGeneralLastname, List<string> pPaymentTypes, List<SdlRoomType.PolicySetup> pBDCCancelPolicies, out string pMessage)
         {

@@ -1,7 +1,5 @@
 using Newtonsoft.Json.Linq;
-using SPMS2CRS.CrsSource;
-using SPMS2CRS.SdlRate;
-using SPMS2CRS.SdlRoomType;
+using static SPMS2CRS.SdlRoomType;
 using SPMS2CRS;
 using System.Security.Cryptography;
 using System.Web;

@@ -48,7 +48,7 @@ namespace WEB2API
             try
             {
                 string URL = string.Empty;
-                using (StreamReader resp = new StreamReader(AppDomain.CurrentDomain.BaseDirectory + @"\API.config"))
+                using (StreamReader resp = new StreamReader(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "API.config")))
                     URL = resp.ReadToEnd();
 
                 if (string.IsNullOrEmpty(URL) || !URL.Contains("SERVER="))

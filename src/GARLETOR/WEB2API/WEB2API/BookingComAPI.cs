@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-
-
+using GarletorRoomType = SPMS2CRS.SdlRoomType;
+using GarletorDB = SPMS2CRS.SdlDB;
 using SPMS2CRS;
 
 namespace WEB2API

@@ -25,14 +25,14 @@ namespace WEB2API
         {
             List<object> _List = new List<object>();
 
-            List<SRS.UnsavedReservations> _UnSavedReservations = SRS.GetUnSavedReservations(pVCSRefNum);
-            foreach (SRS.UnsavedReservations res in _UnSavedReservations)
+            List<SPMS2CRS.SRS.UnsavedReservations> _UnSavedReservations = SPMS2CRS.SRS.GetUnSavedReservations(pVCSRefNum);
+            foreach (SPMS2CRS.SRS.UnsavedReservations res in _UnSavedReservations)
             {
                 if (res.VenueID > 0 && !String.IsNullOrEmpty(res.VCSRefNum))
                 {
                     String approved = String.Empty;
                     String responsetext = String.Empty;
-                    if (!String.IsNullOrEmpty(res.TerminalID) && res.TerminalID != SdlDB.VCSLordaliaTerminal && res.TerminalID != SdlDB.VCSLordaliaTestTerminal && SRS.GetVCSTransaction(res, ref responsetext))
+                    if (!String.IsNullOrEmpty(res.TerminalID) && res.TerminalID != SdlDB.VCSLordaliaTerminal && res.TerminalID != SdlDB.VCSLordaliaTestTerminal && SPMS2CRS.SRS.GetVCSTransaction(res, ref responsetext))
                     {
                         approved = "VCS";
                     }
@@ -84,11 +84,11 @@ namespace WEB2API
         {
             pResponse = String.Empty;
             List<object> _List = new List<object>(); 
-            List<SRS.UnsavedReservations> _UnSavedReservations = null;
-            SRS.UnsavedReservations res;
+            List<SPMS2CRS.SRS.UnsavedReservations> _UnSavedReservations = null;
+            SPMS2CRS.SRS.UnsavedReservations res;
             if (_UnSavedReservations == null || _UnSavedReservations.Count <= 0)
             {
-                res = new SRS.UnsavedReservations
+                res = new SPMS2CRS.SRS.UnsavedReservations
                 {
                     TerminalID = "S123",
                     VCSRefNum = pVCSRefNum,
@@ -103,7 +103,7 @@ namespace WEB2API
             {
                 String approved = String.Empty;
                 String responsetext = String.Empty;
-                if (!String.IsNullOrEmpty(res.TerminalID) && res.TerminalID != SdlDB.VCSLordaliaTerminal && res.TerminalID != SdlDB.VCSLordaliaTestTerminal && SRS.GetVCSTransaction(res, ref responsetext))
+                if (!String.IsNullOrEmpty(res.TerminalID) && res.TerminalID != SdlDB.VCSLordaliaTerminal && res.TerminalID != SdlDB.VCSLordaliaTestTerminal && SPMS2CRS.SRS.GetVCSTransaction(res, ref responsetext))
                 {
                     approved = "VCS";
                 }
@@ -201,7 +201,7 @@ namespace WEB2API
             }
             return _result;
         }
-        private static Boolean GetEpayTransaction(SRS.UnsavedReservations punsavedRes, out String pResponse)
+        private static Boolean GetEpayTransaction(SPMS2CRS.SRS.UnsavedReservations punsavedRes, out String pResponse)
         {
             Boolean _result = false;
             pResponse = String.Empty;
@@ -468,7 +468,7 @@ namespace WEB2API
         /// <summary>
         /// Hits our database hoping to find an epay transaction with the reference number
         /// </summary>
-        private static Boolean SearchEpayTransactions(SRS.UnsavedReservations pUnsavedRes)
+        private static Boolean SearchEpayTransactions(SPMS2CRS.SRS.UnsavedReservations pUnsavedRes)
         {
             return Banking.Search(pUnsavedRes.VenueID, 0, pUnsavedRes.VCSRefNum, string.Empty, String.Empty, string.Empty, string.Empty, DateTime.Today, DateTime.Today).Count > 0;
         }
