@@ -121,11 +121,11 @@ namespace SPMS2CRS
                 return lCommand.ExecuteNonQuery();
         }
 
-        /// <summary>Inserts or replaces the row's public fields that are columns of the table; returns the row id.</summary>
+        /// <summary>Inserts or replaces the row's public fields that are columns of the table (a key TableID of 0 gets a new id); returns the row id.</summary>
         public static int Save(string pTable, object pRow)
         {
             List<string> lColumns = Load<string>("SELECT name FROM pragma_table_info(@p0)", pTable)
-                .Where(C => pRow.GetType().GetField(C) != null).ToList();
+                .Where(C => pRow.GetType().GetField(C) != null && !(C == pTable + "ID" && Equals(pRow.GetType().GetField(C).GetValue(pRow), 0))).ToList();
             return Load<int>("INSERT OR REPLACE INTO " + pTable + " (" + string.Join(", ", lColumns) + ") VALUES (@" + string.Join(", @", lColumns) + "); SELECT last_insert_rowid();", pRow)[0];
         }
 
