@@ -40,6 +40,7 @@ namespace SPMS2CRS
             public List<SdlFeePolicies> FeePolicies;
         }
 
+        private static readonly string mConnectionString = ConfigurationManager.ConnectionStrings["CRS"].ConnectionString;
         public static readonly string VCSLordaliaTerminal = Setting("VCSLordaliaTerminal");
         public static readonly string VCSLordaliaTestTerminal = Setting("VCSLordaliaTestTerminal");
         public static readonly string VCSQueryURL = Setting("VCSQueryURL");
@@ -131,7 +132,7 @@ namespace SPMS2CRS
 
         private static SqliteConnection Connect()
         {
-            SqliteConnection lConnection = new SqliteConnection(ConfigurationManager.ConnectionStrings["CRS"].ConnectionString);
+            SqliteConnection lConnection = new SqliteConnection(mConnectionString);
             lConnection.Open();
             return lConnection;
         }

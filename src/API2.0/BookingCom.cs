@@ -600,7 +600,7 @@ namespace WEB2API
                 rs.Method = "GET";
                 rs.VenueID = pVenueID;
 
-                rs.URL = "https://supply-xml.booking.com/opportunity-api/properties/" + lHotelCode + "/opportunities";
+                rs.URL = mBookingComURL + "/opportunity-api/properties/" + lHotelCode + "/opportunities";
                 
 
                 string lResultStr = WEB2API.doWebRequest(rs);
@@ -788,7 +788,7 @@ namespace WEB2API
                 rs.ContentType = "application/json";
                 rs.VenueID = pOpportunity.VenueID;
 
-                rs.URL = "https://supply-xml.booking.com/opportunity-api/properties/" + lHotelCode + "/opportunities";
+                rs.URL = mBookingComURL + "/opportunity-api/properties/" + lHotelCode + "/opportunities";
 
                 rs.Data = data;
 

@@ -17,9 +17,10 @@ namespace WEB2API
 {
     public class SRS
     {
+        private static readonly string mMyAllocatorURL = System.Configuration.ConfigurationManager.AppSettings["MyAllocatorURL"] ?? "https://api.myallocator.com";
         private static string bookingComCodes(int pVenueID)
         {
-            String response = "https://supply-xml.booking.com/hotels/xml/roomrates";
+            String response = BookingCom.mBookingComURL + "/hotels/xml/roomrates";
             String responseFromServer = String.Empty;
             String Username = String.Empty;
             String Password = String.Empty;
@@ -317,7 +318,7 @@ namespace WEB2API
                     {
                         responseFromServer = String.Empty;
 
-                        HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create("https://api.myallocator.com/pms/v201804/json/RoomList");
+                        HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create(mMyAllocatorURL + "/pms/v201804/json/RoomList");
                         WEB2API.TLSValidator.OverrideValidation();
                         http.ServerCertificateValidationCallback = ValidateServerCertificate;
                         http.ProtocolVersion = HttpVersion.Version10;
@@ -422,7 +423,7 @@ namespace WEB2API
             SdlVenues.APIVenue venue = SdlVenues.getAPIVenue(venueID);
             RateRule.GetIntegratorCodes(SdlDB.ChannelID.MYAllocator, -1);
 
-            HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create("https://api.myallocator.com/pms/v201804/json/PropertyList");
+            HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create(mMyAllocatorURL + "/pms/v201804/json/PropertyList");
             WEB2API.TLSValidator.OverrideValidation();
             http.ServerCertificateValidationCallback = ValidateServerCertificate;
             http.ProtocolVersion = HttpVersion.Version10;
@@ -541,7 +542,7 @@ namespace WEB2API
 
                 SPMS2CRS.SdlDB.WriteLog(HideSecret(jsonText, pPassword), -1, SdlDB.LogType.MYALLOCATOR, false);
 
-                HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create("https://api.myallocator.com/pms/v201408/json/VendorSet");
+                HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create(mMyAllocatorURL + "/pms/v201408/json/VendorSet");
                 WEB2API.TLSValidator.OverrideValidation();
                 http.ServerCertificateValidationCallback = ValidateServerCertificate;
                 http.KeepAlive = false;

@@ -78,24 +78,25 @@ namespace WEB2API
 
         public enum CheckStatusType { Open, Check, Closed }
 
-        private static string mRateURL = "https://supply-xml.booking.com/hotels/ota/OTA_HotelRatePlanNotif";
-        private static string mGetRateURL = "https://supply-xml.booking.com/hotels/xml/rates";
+        internal static readonly string mBookingComURL = System.Configuration.ConfigurationManager.AppSettings["BookingComURL"] ?? "https://supply-xml.booking.com";
+        private static string mRateURL = mBookingComURL + "/hotels/ota/OTA_HotelRatePlanNotif";
+        private static string mGetRateURL = mBookingComURL + "/hotels/xml/rates";
         private struct BookingComRates
         {
             public string RateCode;
             public string RateName;
         }
 
-        private static string mRoomURL = "https://supply-xml.booking.com/hotels/ota/OTA_HotelInvNotif";
-        private static string mGetRoomURL = "https://supply-xml.booking.com/hotels/xml/rooms";
+        private static string mRoomURL = mBookingComURL + "/hotels/ota/OTA_HotelInvNotif";
+        private static string mGetRoomURL = mBookingComURL + "/hotels/xml/rooms";
         private struct BookingComRooms
         {
             public string RoomCode;
             public string RoomName;
         }
 
-        private static string mProductURL = "https://supply-xml.booking.com/hotels/ota/OTA_HotelProductNotif";
-        private static string mGetProductURL = "https://supply-xml.booking.com/hotels/xml/roomrates";
+        private static string mProductURL = mBookingComURL + "/hotels/ota/OTA_HotelProductNotif";
+        private static string mGetProductURL = mBookingComURL + "/hotels/xml/roomrates";
         private struct BookingComProduct
         {
             public string RoomCode;
@@ -112,21 +113,21 @@ namespace WEB2API
             public string RateCode;
         }
 
-        private static string mGetLegalEntitiesURL = "https://supply-xml.booking.com/hotels/xml/legalentities";
+        private static string mGetLegalEntitiesURL = mBookingComURL + "/hotels/xml/legalentities";
 
-        private static string mHotelURL = "https://supply-xml.booking.com/hotels/ota/OTA_HotelDescriptiveContentNotif";
+        private static string mHotelURL = mBookingComURL + "/hotels/ota/OTA_HotelDescriptiveContentNotif";
 
-        private static string mHotelPullURL = "https://supply-xml.booking.com/hotels/ota/OTA_HotelDescriptiveInfo";
+        private static string mHotelPullURL = mBookingComURL + "/hotels/ota/OTA_HotelDescriptiveInfo";
 
-        private static string mStatusURL = "https://supply-xml.booking.com/hotels/ota/OTA_HotelSummaryNotif";
+        private static string mStatusURL = mBookingComURL + "/hotels/ota/OTA_HotelSummaryNotif";
 
-        private static string mPromotionsURL = "https://supply-xml.booking.com/hotels/xml/promotions";
+        private static string mPromotionsURL = mBookingComURL + "/hotels/xml/promotions";
 
-        private static string mGetPromotionsURL = "https://supply-xml.booking.com/hotels/xml/getpromotions";
+        private static string mGetPromotionsURL = mBookingComURL + "/hotels/xml/getpromotions";
 
-        private static string mGetGuestReviewsURL = "https://supply-xml.booking.com/review-api/properties/";
+        private static string mGetGuestReviewsURL = mBookingComURL + "/review-api/properties/";
 
-        private static string mReportingURL = "https://supply-xml.booking.com/hotels/xml/reporting";
+        private static string mReportingURL = mBookingComURL + "/hotels/xml/reporting";
 
         private static string booleantoBinary(bool pValue)
         {

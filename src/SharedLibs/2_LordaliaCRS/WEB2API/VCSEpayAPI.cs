@@ -18,6 +18,7 @@ namespace WEB2API
 {
     public class VCSEpayAPI
     {
+        private static readonly string mPayGateURL = System.Configuration.ConfigurationManager.AppSettings["PayGateURL"] ?? "https://secure.paygate.co.za";
         /// <summary>
         /// Transactions not saved properly get stored locally, this function returns them
         /// </summary>
@@ -400,7 +401,7 @@ namespace WEB2API
             {
                 Method = @"POST",
                 ContentType = @"text/xml",
-                URL = @"https://secure.paygate.co.za/payhost/process.trans",
+                URL = mPayGateURL + @"/payhost/process.trans",
                 LogType = SdlDB.LogType.PayGatePayment,
                 Data = sb.ToString(),
                 VenueID = pVenueID
