@@ -73,7 +73,7 @@ namespace SPMS2CRS
             if (lWebException != null && lWebException.Response != null)
                 using (StreamReader lReader = new StreamReader(lWebException.Response.GetResponseStream()))
                     lText = lReader.ReadToEnd();
-            WriteLog(pException.Message + "\n" + lText, pVenueID, pLogType);
+            WriteLog(pException + "\n" + lText, pVenueID, pLogType);
             return lText;
         }
 
