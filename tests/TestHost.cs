@@ -1,6 +1,7 @@
 // Test helpers: the host's part (settings in App.config, database, HttpContext) and the stand-ins started in-process.
 using System;
 using System.IO;
+using System.Net;
 using System.Runtime.CompilerServices;
 using System.Web;
 using SPMS2CRS;
@@ -21,9 +22,10 @@ namespace WEB2API.Tests
             File.Delete("crs-tests.db");
             SdlDB.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schema.sql")));
             SdlDB.Execute("INSERT INTO IntegratorAccount (ChannelID, UserName, Password) VALUES (84, 'crs-integrator', 'integrator-secret')");
-            // settings are read once; on Mono a web request in progress makes ConfigurationManager read the (absent) web.config
-            foreach (Type lType in new[] { typeof(BookingCom), typeof(SRS), typeof(VCSEpayAPI) })
+            // settings (and the web request classes' settings) are read once; on Mono a web request in progress makes ConfigurationManager read the (absent) web.config
+            foreach (Type lType in new[] { typeof(BookingCom), typeof(SRS), typeof(VCSEpayAPI), typeof(ServicePointManager) })
                 RuntimeHelpers.RunClassConstructor(lType.TypeHandle);
+            WebRequest.Create(Server.BaseURL);
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/crsdev/", ""), new HttpResponse(TextWriter.Null));
         }
 
