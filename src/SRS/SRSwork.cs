@@ -57,7 +57,7 @@ namespace WEB2API
 
                     if (!String.IsNullOrEmpty(HotelCode))
                     {
-                        responseFromServer = String.Empty;
+                        responseFromServer = String.Empty; error = false;
                         try
                         {
                             HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(response);
@@ -114,7 +114,7 @@ namespace WEB2API
                             SdlDB.APIWriteLog(venueID, ex, SPMS2CRS.SdlDB.LogType.BOOKINGDOTCOM);
                         }
 
-                        if (!String.IsNullOrEmpty(responseFromServer) || (!String.IsNullOrEmpty(responseFromServer) && !error))
+                        if (!String.IsNullOrEmpty(responseFromServer) && !error)
                         {
 
                             try
@@ -172,7 +172,7 @@ namespace WEB2API
 
                     if (!String.IsNullOrEmpty(HotelCode))
                     {
-                        responseFromServer = String.Empty;
+                        responseFromServer = String.Empty; error = false;
                         try
                         {
                             HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(SdlVenues.GetServiceURL(venueID, SdlReservation.SyncType.Agoda));
@@ -233,7 +233,7 @@ namespace WEB2API
                             SdlDB.APIWriteLog(venueID, ex, SdlDB.LogType.AGODA);
                         }
 
-                        if (!String.IsNullOrEmpty(responseFromServer) || (!String.IsNullOrEmpty(responseFromServer) && !error))
+                        if (!String.IsNullOrEmpty(responseFromServer) && !error)
                         {
 
                             try
