@@ -33,7 +33,6 @@ namespace WEB2API.Tests
             TestHost.Server.MyAllocator.VendorPassword = "vendor-secret";
         }
 
-#if BDC_STANDIN
         [Fact]
         public void BookingComTableListsTheHotelsRoomsWithTheirRatesAndARefusalFails()
         {
@@ -55,7 +54,6 @@ namespace WEB2API.Tests
             Assert.Contains("<tr><td>Double Room</td><td>R901</td><td>Standard Rate</td><td>RP51</td></tr>", table);
             Assert.Equal("\nFetching Room Information Failed.", refused);
         }
-#endif
 
         [Fact]
         public void AgodaTableListsThePropertysRoomsAndRatePlansAndARefusalFails()
