@@ -14,7 +14,7 @@ namespace WEB2API.Tests
 
         public CrsApiFunctionsTests()
         {
-            WebRequestsWarmUp.NewDatabase();
+            TestHost.NewDatabase();
             File.WriteAllText(mAPIConfig, "SERVER=" + TestHost.Server.BaseURL + "/crsapi");
         }
 

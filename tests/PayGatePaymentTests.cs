@@ -12,7 +12,7 @@ namespace WEB2API.Tests
 
         public PayGatePaymentTests()
         {
-            WebRequestsWarmUp.NewDatabase();
+            TestHost.NewDatabase();
             TestHost.Server.PayGate.Accounts[cPayGateID.ToString()] = "paygate-secret";
             SdlDB.Execute("INSERT INTO Venue (VenueID, Name, CurrencyCode, PayGateID, PayGatePassword) VALUES (1, 'Seaside Lodge', 'ZAR', @p0, 'paygate-secret')", cPayGateID);
             SdlDB.Execute("INSERT INTO Country (CountryID, Name, Alpha2Code, Alpha3Code) VALUES (1, 'South Africa', 'ZA', 'ZAF'), (2, 'Namibia', 'NA', 'NAM')");

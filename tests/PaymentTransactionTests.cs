@@ -1,8 +1,6 @@
 // Job 14: unsaved payment transactions, checked at VCS or ePay (stand-ins seeded by each test).
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 using SPMS2CRS;
 using Xunit;
@@ -13,7 +11,7 @@ namespace WEB2API.Tests
     {
         public PaymentTransactionTests()
         {
-            WebRequestsWarmUp.NewDatabase();
+            TestHost.NewDatabase();
             SdlDB.Execute("INSERT INTO Venue (VenueID, Name) VALUES (1, 'Seaside Lodge')");
             SdlDB.Execute("INSERT INTO Venue (VenueID, Name, ePayActive, ePayID) VALUES (2, 'Own Pay Inn', 1, 'venue2-epay')");
         }
@@ -90,19 +88,6 @@ namespace WEB2API.Tests
             Assert.Equal("Approved", lApproved);
             Assert.False(VCSEpayAPI.GetEpayTransaction(1, "J14-NO", out string lDeclined));
             Assert.Equal("Declined: insufficient funds", lDeclined);
-        }
-    }
-
-    /// <summary>TestHost.NewDatabase() after warming what web requests read from the configuration: on Mono, once HttpContext.Current
-    /// is set, ServicePointManager's and WebRequest's settings are looked up in the (absent) web.config and every request fails.</summary>
-    internal static class WebRequestsWarmUp
-    {
-        public static void NewDatabase()
-        {
-            System.Web.HttpContext.Current = null;
-            RuntimeHelpers.RunClassConstructor(typeof(ServicePointManager).TypeHandle);
-            WebRequest.Create("http://127.0.0.1/");
-            TestHost.NewDatabase();
         }
     }
 }

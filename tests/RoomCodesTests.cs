@@ -1,7 +1,5 @@
 // Job 13: the channels' room-code tables (SRS.GetRoomCodes) and MyAllocator's callback URL (SRS.SetMyAllocatorURL).
 using System;
-using System.Net;
-using System.Web;
 using SPMS2CRS;
 using StandIns;
 using Xunit;
@@ -10,19 +8,9 @@ namespace WEB2API.Tests
 {
     public class RoomCodesTests
     {
-        /// <summary>TestHost.NewDatabase after one web request: on Mono, System.Net reads its settings from configuration once,
-        /// which fails once HttpContext.Current is set (TestHost does not warm System.Net yet).</summary>
-        private static void NewDatabase()
-        {
-            HttpContext.Current = null;
-            try { WebRequest.Create(TestHost.Server.BaseURL + "/warm-up").GetResponse().Dispose(); }
-            catch (WebException) { }
-            TestHost.NewDatabase();
-        }
-
         private static void NewVenue()
         {
-            NewDatabase();
+            TestHost.NewDatabase();
             TestHost.SeedVenue();
         }
 
@@ -109,7 +97,7 @@ namespace WEB2API.Tests
         [Fact]
         public void MyAllocatorCallbackUrlIsStoredWhenAcceptedAndFalseWhenRefused()
         {
-            NewDatabase();
+            TestHost.NewDatabase();
             SetMyAllocatorVendor();
 
             Assert.True(SRS.SetMyAllocatorURL("https://crs.example/myallocator/callback", "callback-secret"));
