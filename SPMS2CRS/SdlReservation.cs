@@ -34,9 +34,10 @@ namespace SPMS2CRS
             SdlDB.Execute("UPDATE Reservation SET " + (pInvalidCC ? "BDCReportedCC" : "BDCReported") + " = @p2 WHERE Row_ReservationID = @p0 AND VenueID = @p1", pRowReservationID, pVenueID, DateTime.Now);
         }
 
+        /// <summary>Flags the reservation as a no-show reported to Booking.com; the report date is the one BDCReported(row, false) reads.</summary>
         public static void SetResNoShow(int pRowReservationID, int pVenueID)
         {
-            SdlDB.Execute("UPDATE Reservation SET NoShow = 1 WHERE Row_ReservationID = @p0 AND VenueID = @p1", pRowReservationID, pVenueID);
+            SdlDB.Execute("UPDATE Reservation SET NoShow = 1, BDCReported = @p2 WHERE Row_ReservationID = @p0 AND VenueID = @p1", pRowReservationID, pVenueID, DateTime.Now);
         }
 
         public static List<SdlReservation> GetReservationsByWebResNum(int pVenueID, SdlDB.ChannelID pChannelID, string pWebResNumber, bool pFlag)

@@ -41,11 +41,12 @@ namespace SPMS2CRS
             return GetRoomInfos(pSyncType, pVenueID, -1, pFlag);
         }
 
-        /// <summary>The room types' codes with the sync's channel; product type -1 = all.</summary>
+        /// <summary>The room types' codes with the sync's channel, one row per room; the Future sync (promotions) gives one row per rate sold on the room (RateCodeID). Product type -1 = all.</summary>
         public static List<RoomInfo> GetRoomInfos(SdlReservation.SyncType pSyncType, int pVenueID, int pProductTypeID, bool pFlag)
         {
             string lChannel = SdlDB.Channel(pSyncType);
-            return SdlDB.Load<RoomInfo>("SELECT " + lChannel + "HotelCode AS HotelCode, " + lChannel + "RoomCode AS RoomCode, ProductTypeName, ProductTypeID FROM RoomType WHERE VenueID = @p0 AND (@p1 = -1 OR ProductTypeID = @p1)", pVenueID, pProductTypeID);
+            return SdlDB.Load<RoomInfo>("SELECT " + lChannel + "HotelCode AS HotelCode, " + lChannel + "RoomCode AS RoomCode, ProductTypeName, RoomType.ProductTypeID" + (pSyncType == SdlReservation.SyncType.Future ? ", RateCodeID FROM RoomType"
+                + " LEFT JOIN RateCode ON RateCode.VenueID = RoomType.VenueID AND RateCode.ProductTypeID = RoomType.ProductTypeID" : " FROM RoomType") + " WHERE RoomType.VenueID = @p0 AND (@p1 = -1 OR RoomType.ProductTypeID = @p1)", pVenueID, pProductTypeID);
         }
 
         public static BDCImageTags GetBookingComImageTagIDs(int pVenueID, int pProductTypeID)

@@ -136,7 +136,7 @@ namespace WEB2API
                                     JObject jOreply = (JObject)jOreview["reply"];
                                     tBDCGuestReview.Reply = new SPMS2CRS.BDCGuestReviews.BDCReply
                                     {
-                                        Text = (jOreply["country_code"].IsNullOrEmpty() ? string.Empty : jOreply["country_code"].ToString()),
+                                        Text = (jOreply["text"].IsNullOrEmpty() ? string.Empty : jOreply["text"].ToString()),
                                         DateLastChanged = (jOreply["last_change_timestamp"].IsNullOrEmpty() ? SqlDateTime.MinValue.Value : DateTime.ParseExact(jOreply["last_change_timestamp"].ToString(), "yyyy-MM-dd HH:mm:ss", null))
                                     };
                                 }
