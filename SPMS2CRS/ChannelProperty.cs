@@ -44,7 +44,7 @@ namespace SPMS2CRS
         /// <summary>Fills the channel property from the venue's own details (table Venue, same column names).</summary>
         public static void ConvertVenueToChannelProp(SdlVenue pVenue, ref ChannelProperty pChannelProperty)
         {
-            pChannelProperty = SdlDB.Load<ChannelProperty>("SELECT *, Name AS PropertyName FROM Venue WHERE VenueID = @p0", pVenue.VenueID).FirstOrDefault() ?? pChannelProperty;
+            pChannelProperty = SdlDB.Load<ChannelProperty>("SELECT *, Name AS PropertyName, BookingComCAPIAuthorised AS CAPIAuthorised FROM Venue WHERE VenueID = @p0", pVenue.VenueID).FirstOrDefault() ?? pChannelProperty;
         }
     }
 }

@@ -2,6 +2,7 @@
 // Start the stand-ins first: mono stubs/StandIns/bin/Debug/net48/StandIns.exe 18780 stubs/StandIns/seed.json
 using System;
 using System.IO;
+using System.Net;
 using System.Runtime.CompilerServices;
 using System.Web;
 using SPMS2CRS;
@@ -18,7 +19,9 @@ namespace Example
             SdlDB.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schema.sql")));
             SdlDB.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.sql")));
             // settings are read once, before the web request (on Mono, a request in progress hides App.config)
-            RuntimeHelpers.RunClassConstructor(typeof(BookingCom).TypeHandle);
+            foreach (Type lType in new[] { typeof(BookingCom), typeof(ServicePointManager) })
+                RuntimeHelpers.RunClassConstructor(lType.TypeHandle);
+            WebRequest.Create("http://127.0.0.1/");     // reads its prefix list from the config once
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/crsdev/", ""), new HttpResponse(TextWriter.Null));
 
             SdlDB.BDCUploadStruct lDetails = new SdlDB.BDCUploadStruct { VenueID = 1, GeneralFirstname = "Anna", GeneralLastname = "Admin" };
@@ -41,6 +44,9 @@ namespace Example
             lDetails.RoomTypeRateSetup = SdlRoomType.GetPolicySetups(1, -1);
             lOk = BookingCom.UploadProducts(lDetails, out lMessage, -1);
             Console.WriteLine("UploadProducts: " + lOk + " " + lMessage);
+            foreach (SdlRoomType.PolicySetup lSetup in lDetails.RoomTypeRateSetup)
+                Console.WriteLine("  room type " + lSetup.ProductTypeID + " x rate " + lSetup.RateNameID + ": " + lSetup.MealPlan + ", "
+                    + lSetup.CancelChargeBefore + " until " + lSetup.CancelUntil + ", then " + lSetup.CancelChargeAfter);
         }
     }
 }

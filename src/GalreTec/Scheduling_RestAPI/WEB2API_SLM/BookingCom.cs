@@ -482,7 +482,7 @@ namespace WEB2API
 
                         if (!String.IsNullOrEmpty(responseCode) && !String.IsNullOrEmpty(requestCode))
                         {
-                            requestCode = requestCode.Replace(pVenueID.ToString(), String.Empty);
+                            requestCode = requestCode.Substring(requestCode.StartsWith(pVenueID.ToString()) ? pVenueID.ToString().Length : 0);
 
                             int rateNameID = Convert.ToInt32(requestCode);
 
