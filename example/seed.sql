@@ -1,5 +1,5 @@
 -- One venue with Booking.com enabled, its rooms and rates, and the CRS's Booking.com account (the stand-in's seed.json knows it and legal entity 5501).
-INSERT INTO IntegratorAccount (ChannelID, UserName, Password) VALUES (84, 'crs-integrator', 'integrator-secret');
+INSERT OR REPLACE INTO IntegratorAccount (ChannelID, UserName, Password) VALUES (84, 'crs-integrator', 'integrator-secret');
 INSERT INTO Country (CountryID, Name, Alpha2Code, Alpha3Code) VALUES (1, 'South Africa', 'ZA', 'ZAF');
 INSERT INTO Venue (VenueID, Name, VenueType, CurrencyCode, BookingComCAPIAuthorised, BookingComLegalEntityID,
     PhysicalAddress, PhysicalCity, PhysicalCode, PhysicalCountryID, PostalAddress, PostalCity, PostalCode, PostalCountryID,
