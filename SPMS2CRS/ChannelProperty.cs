@@ -17,9 +17,7 @@ namespace SPMS2CRS
         public bool CAPIAuthorised, TransportArranged, SecurityDeposit, HasRestaurant, GuestIdentification, InformArrivalTime, PayBeforeStay, Renovation, TattooRestriction;
         public DateTime RenovationFrom, RenovationTo;
         public List<string> FacilitiesProvided;
-        public List<ChannelPropertyRate> Rates;
-
-        public class ChannelPropertyRate { public string RateCode, RateName; public int ChannelID, RateNameID, VenueID; }
+        public List<VenueChannelRatesStruct> Rates;
 
         /// <summary>Inserts the channel property (giving it its id) or updates it.</summary>
         public bool Save()
@@ -32,7 +30,11 @@ namespace SPMS2CRS
         {
             ChannelProperty lProperty = SdlDB.Load<ChannelProperty>("SELECT * FROM ChannelProperty WHERE ChannelPropertyID = @p0", pChannelPropertyID).FirstOrDefault();
             if (lProperty != null)
-                lProperty.Rates = SdlDB.Load<ChannelPropertyRate>("SELECT *, BookingComRateCode AS RateCode, @p1 AS ChannelID FROM RateName WHERE VenueID = @p0", lProperty.VenueID, lProperty.ChannelID);
+            {
+                SdlVenueChannel lVenueChannel = new SdlVenueChannel();
+                lVenueChannel.load(lProperty.ChannelID, lProperty.VenueID);
+                lProperty.Rates = lVenueChannel.Rates;
+            }
             return lProperty;
         }
 

@@ -38,7 +38,9 @@ namespace Example
 
             lOk = BookingCom.BDCRates(1, out lMessage);
             Console.WriteLine("BDCRates: " + lOk + " " + lMessage);
-            foreach (VenueChannelRatesStruct lRate in SdlDB.Load<VenueChannelRatesStruct>("SELECT *, BookingComRateCode AS RateCode FROM RateName"))
+            SdlVenueChannel lVenueChannel = new SdlVenueChannel();
+            lVenueChannel.load(84, 1);
+            foreach (VenueChannelRatesStruct lRate in lVenueChannel.Rates)
                 Console.WriteLine("  " + lRate.RateName + ": rate plan code " + lRate.RateCode);
 
             lDetails.RoomTypeRateSetup = SdlRoomType.GetPolicySetups(1, -1);
