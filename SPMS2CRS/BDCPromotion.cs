@@ -20,14 +20,14 @@ namespace SPMS2CRS
             return SdlDB.Load<BDCPromotion>("SELECT * FROM BDCPromotion " + pWhereClause);
         }
 
-        /// <summary>Saves the promotion in place of the venue's promotion of the same name; no channel property is stored as NULL.</summary>
+        /// <summary>Saves the promotion in place of the venue's promotion of the same name; no channel property is stored as NULL; answers whether the row was written.</summary>
         public static bool Save(BDCPromotion pPromotion)
         {
             SdlDB.Execute("DELETE FROM BDCPromotion WHERE VenueID = @p0 AND Name = @p1", pPromotion.VenueID, pPromotion.Name);
-            SdlDB.Save("BDCPromotion", pPromotion);
+            bool lWritten = SdlDB.Save("BDCPromotion", pPromotion) > 0;
             if (pPromotion.ChannelPropertyID <= 0)
                 SdlDB.Execute("UPDATE BDCPromotion SET ChannelPropertyID = NULL WHERE VenueID = @p0 AND Name = @p1", pPromotion.VenueID, pPromotion.Name);
-            return true;
+            return lWritten;
         }
     }
 }

@@ -7,10 +7,10 @@ CREATE TABLE Venue (
     eResUserName TEXT, eResPassword TEXT,
     BookingComUserName TEXT, BookingComPassword TEXT, BookingComCAPIAuthorised INTEGER, BookingComLegalEntityID TEXT, BookingComHotelCode TEXT,
     AgodaHotelCode TEXT, AgodaServiceURL TEXT, MyAllocatorHotelCode TEXT, MyAllocatorUserToken TEXT,
-    PayGateID INTEGER, PayGatePassword TEXT, ePayActive INTEGER, ePayID TEXT, UseTax INTEGER, TaxPercentage REAL,
+    PayGateID INTEGER, PayGatePassword TEXT, ePayActive INTEGER, ePayID TEXT, UseTax INTEGER, TaxPercentage DOUBLE,
     PhysicalCountryID INTEGER, PostalCountryID INTEGER, Rooms INTEGER, StarGrading INTEGER, SecurityDepositCollectNumDays INTEGER,
     PhysicalAddress TEXT, PhysicalCity TEXT, PhysicalCode TEXT, PostalAddress TEXT, PostalCity TEXT, PostalCode TEXT, AdminFirstname TEXT, AdminLastname TEXT, AdminEmail TEXT, AdminTell TEXT, AdminCell TEXT, WebDescriptionShort TEXT, SecurityDepositReturnWhen TEXT, SecurityDepositReturnMethod TEXT, SecurityDepositCollectWhen TEXT, SecurityDepositCollectMethod TEXT, LanguagesSpoken TEXT, ChildPolicy2 TEXT, TransportType TEXT, AirportCode TEXT, JourneyTime TEXT, EventsActivities TEXT, Attractions TEXT, TimeArrive TEXT, TimeDepart TEXT, PetsPolicy TEXT,
-    Latitude REAL, Longitude REAL, TransportPrice REAL, BreakfastPrice REAL, SecurityDepositAmount REAL,
+    Latitude DOUBLE, Longitude DOUBLE, TransportPrice DOUBLE, BreakfastPrice DOUBLE, SecurityDepositAmount DOUBLE,
     TransportArranged INTEGER, SecurityDeposit INTEGER, HasRestaurant INTEGER, GuestIdentification INTEGER, InformArrivalTime INTEGER, PayBeforeStay INTEGER, Renovation INTEGER, TattooRestriction INTEGER,
     RenovationFrom TEXT, RenovationTo TEXT,
     FacilitiesProvided TEXT
@@ -21,7 +21,7 @@ CREATE TABLE ChannelProperty (
     ChannelPropertyID INTEGER PRIMARY KEY, VenueID INTEGER, ChannelID INTEGER, HotelCode TEXT, VenueType TEXT, PropertyName TEXT, CAPIAuthorised INTEGER,
     PhysicalCountryID INTEGER, PostalCountryID INTEGER, Rooms INTEGER, StarGrading INTEGER, SecurityDepositCollectNumDays INTEGER,
     PhysicalAddress TEXT, PhysicalCity TEXT, PhysicalCode TEXT, PostalAddress TEXT, PostalCity TEXT, PostalCode TEXT, AdminFirstname TEXT, AdminLastname TEXT, AdminEmail TEXT, AdminTell TEXT, AdminCell TEXT, WebDescriptionShort TEXT, SecurityDepositReturnWhen TEXT, SecurityDepositReturnMethod TEXT, SecurityDepositCollectWhen TEXT, SecurityDepositCollectMethod TEXT, LanguagesSpoken TEXT, ChildPolicy2 TEXT, TransportType TEXT, AirportCode TEXT, JourneyTime TEXT, EventsActivities TEXT, Attractions TEXT, TimeArrive TEXT, TimeDepart TEXT, PetsPolicy TEXT,
-    Latitude REAL, Longitude REAL, TransportPrice REAL, BreakfastPrice REAL, SecurityDepositAmount REAL,
+    Latitude DOUBLE, Longitude DOUBLE, TransportPrice DOUBLE, BreakfastPrice DOUBLE, SecurityDepositAmount DOUBLE,
     TransportArranged INTEGER, SecurityDeposit INTEGER, HasRestaurant INTEGER, GuestIdentification INTEGER, InformArrivalTime INTEGER, PayBeforeStay INTEGER, Renovation INTEGER, TattooRestriction INTEGER,
     RenovationFrom TEXT, RenovationTo TEXT,
     FacilitiesProvided TEXT
@@ -30,7 +30,7 @@ CREATE TABLE ChannelProperty (
 -- A venue's room types (product types) with their codes per channel; ChannelPropertyID -1 = not linked to a channel property.
 CREATE TABLE RoomType (
     RoomTypeID INTEGER PRIMARY KEY, VenueID INTEGER, ProductTypeID INTEGER, ProductTypeName TEXT, RoomCount INTEGER, ChannelPropertyID INTEGER DEFAULT -1,
-    MaxPax INTEGER, FloorSize REAL, Smoking INTEGER, ImagesLoaded TEXT, Facilities TEXT, BedSetups TEXT,
+    MaxPax INTEGER, FloorSize DOUBLE, Smoking INTEGER, ImagesLoaded TEXT, Facilities TEXT, BedSetups TEXT,
     BookingComRoomTypeID INTEGER, BookingComName TEXT, BookingComHotelCode TEXT, BookingComRoomCode TEXT,
     AgodaHotelCode TEXT, AgodaRoomCode TEXT, MyAllocatorHotelCode TEXT, MyAllocatorRoomCode TEXT,
     Image1TagID INTEGER, Image2TagID INTEGER, Image3TagID INTEGER, Image4TagID INTEGER, IsMain1 INTEGER, IsMain2 INTEGER, IsMain3 INTEGER, IsMain4 INTEGER
@@ -58,7 +58,7 @@ CREATE TABLE Restaurant (
 
 CREATE TABLE Attraction (VenueID INTEGER, IsActive INTEGER, Name TEXT, Type TEXT, Distance TEXT, DistanceUnit TEXT);
 
-CREATE TABLE FeePolicy (VenueID INTEGER, Code INTEGER, Amount REAL, Type TEXT, Condition TEXT, ChargeFrequency TEXT, PolicyType TEXT, Coverage TEXT, Reserve TEXT);
+CREATE TABLE FeePolicy (VenueID INTEGER, Code INTEGER, Amount DOUBLE, Type TEXT, Condition TEXT, ChargeFrequency TEXT, PolicyType TEXT, Coverage TEXT, Reserve TEXT);
 
 CREATE TABLE GalleryImage (VenueID INTEGER, ImageID INTEGER, BDCTagID INTEGER, IsMain INTEGER);
 
@@ -72,7 +72,7 @@ CREATE TABLE Reservation (
 
 CREATE TABLE BDCPromotion (
     VenueID INTEGER, ChannelPropertyID INTEGER, Name TEXT, BDCPromoNumber TEXT, Changed INTEGER, IsActive INTEGER, IsNonRefundable INTEGER, RequireCC INTEGER,
-    PromoType TEXT, PromoTypeValue INTEGER, Channel TEXT, LastMinuteUnit TEXT, BookFromTime TEXT, BookToTime TEXT, MinStayThrough INTEGER, Discount REAL,
+    PromoType TEXT, PromoTypeValue INTEGER, Channel TEXT, LastMinuteUnit TEXT, BookFromTime TEXT, BookToTime TEXT, MinStayThrough INTEGER, Discount DOUBLE,
     BookableFrom TEXT, BookableTo TEXT, StayFrom TEXT, StayTo TEXT, Rooms TEXT, Rates TEXT, ActiveWeekdays TEXT, ExcludedDates TEXT, AddedDates TEXT
 );
 

@@ -1,4 +1,4 @@
-// Jobs 1 to 7: a venue's property, status, legal entities, pull, rooms, rates and products on Booking.com (the stand-in in-process).
+// A venue's property, status, legal entities, pull, rooms, rates and products on Booking.com (the stand-in in-process).
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -52,7 +52,7 @@ namespace WEB2API.Tests
         #endregion
 
         [Fact]
-        public void Job1_BDCHotelCreatesThePropertySavesItsHotelCodeAndOverlaysItNextTime()
+        public void BDCHotelCreatesThePropertySavesItsHotelCodeAndOverlaysItNextTime()
         {
             SdlDB.BDCUploadStruct lDetails = UploadProperty();
 
@@ -74,7 +74,7 @@ namespace WEB2API.Tests
         }
 
         [Fact]
-        public void Job2_CheckPropertyClosesAndOpensThePropertyByVenueAndByChannelProperty()
+        public void CheckPropertyClosesAndOpensThePropertyByVenueAndByChannelProperty()
         {
             SdlDB.BDCUploadStruct lDetails = UploadProperty();
             BookingComStandIn.Hotel lHotel = BDC.Hotels[lDetails.ChannelProperty.HotelCode];
@@ -86,7 +86,7 @@ namespace WEB2API.Tests
         }
 
         [Fact]
-        public void Job3_BothGetLegalEntitiesListTheStandInsLegalEntities()
+        public void BothGetLegalEntitiesListTheStandInsLegalEntities()
         {
             BookingCom.BookingComLegalEntity lEntity = BookingCom.GetLegalEntities(out string lMessage).Single(E => E.LegalEntityid == "5501");
             Assert.Equal("", lMessage);
@@ -98,8 +98,11 @@ namespace WEB2API.Tests
         }
 
         [Fact]
-        public void Job4_PullBDCHotelReturnsTheUploadedNameAddressPositionAndRooms()
+        public void PullBDCHotelReturnsTheUploadedDetailsPoliciesAndRooms()
         {
+            SdlDB.Execute(@"UPDATE Venue SET SecurityDeposit = 1, SecurityDepositAmount = 500, SecurityDepositCollectNumDays = 7, SecurityDepositCollectWhen = 'before_arrival',
+                SecurityDepositCollectMethod = 'cash', SecurityDepositReturnWhen = 'at_checkout', SecurityDepositReturnMethod = 'cash'");
+            SdlDB.Execute("INSERT INTO FeePolicy (VenueID, Code, Amount, Type, ChargeFrequency) VALUES (1, 12, 150, 'Exclusive', 'Per stay'), (1, 3, 2, 'Inclusive', 'Per person per night')");
             string lCode = UploadRooms().ChannelProperty.HotelCode;
 
             SdlDB.PropertyInfoStruct lPulled = BookingCom.PullBDCHotel(1, lCode, out string lMessage);
@@ -110,16 +113,23 @@ namespace WEB2API.Tests
             Assert.Equal(1, lPulled.ChannelProperty.PhysicalCountryID);
             Assert.Equal(-33.9249, lPulled.ChannelProperty.Latitude);
             Assert.Equal(18.4241, lPulled.ChannelProperty.Longitude);
+            Assert.Equal(new[] { "+27210000000", "8000" }, new[] { lPulled.ChannelProperty.AdminTell, lPulled.ChannelProperty.PostalCode });
+            Assert.Equal(new object[] { 500m, 7 }, new object[] { lPulled.ChannelProperty.SecurityDepositAmount, lPulled.ChannelProperty.SecurityDepositCollectNumDays });
+            Assert.Equal("German , English", lPulled.ChannelProperty.LanguagesSpoken);
+            Assert.Equal(new[] { "1 night 2 Days before arrival", "1 night 2 Days before arrival", "Total price 7 Days before arrival", "Total price 7 Days before arrival" },
+                lPulled.RoomRateSetups.Select(S => S.CancelChargeAfter + " " + S.CancelUntil));
+            Assert.Equal(new[] { "12 150 Exclusive Per stay", "3 2 Inclusive Per person per night" }, lPulled.FeePolicies.Select(F => F.Code + " " + F.Amount + " " + F.Type + " " + F.ChargeFrequency));
             Assert.Equal(Saved("SELECT BookingComRoomCode FROM RoomType ORDER BY RoomTypeID"), lPulled.Rooms.Select(R => R.BookingComRoomCode));
             Assert.Equal(new[] { "Double Room", "Twin Room" }, lPulled.Rooms.Select(R => R.BookingComName));
         }
 
         [Fact]
-        public void Job5_BDCRoomsCreatesTheVenuesRoomsSavesTheirCodesAndDeactivatesRoomsTheVenueLacks()
+        public void BDCRoomsCreatesTheVenuesRoomsSavesTheirCodesAndDeactivatesRoomsTheVenueLacks()
         {
             string lCode = UploadProperty().ChannelProperty.HotelCode;
             BookingComStandIn.Hotel lHotel = BDC.Hotels[lCode];
             lHotel.Rooms["900001"] = new BookingComStandIn.Room { Code = "900001", RoomID = "0", Name = "Old Cottage" };
+            SdlDB.Execute("UPDATE RoomType SET FloorSize = 22.8 WHERE RoomTypeID = 11");
             string lMessage = string.Empty;
 
             Assert.True(BookingCom.BDCRooms(new SdlDB.BDCUploadStruct { VenueID = 1 }, ref lMessage), lMessage);
@@ -127,11 +137,12 @@ namespace WEB2API.Tests
             List<string> lRoomCodes = Saved("SELECT BookingComRoomCode FROM RoomType ORDER BY RoomTypeID");
             Assert.Equal(new[] { "Double Room", "Twin Room" }, lRoomCodes.Select(C => lHotel.Rooms[C].Name));
             Assert.True(lRoomCodes.All(C => lHotel.Rooms[C].Active));
+            Assert.Equal("22.8", (string)lHotel.Rooms[lRoomCodes[0]].GuestRoom.Descendants("Room").Single().Attribute("SizeMeasurement"));
             Assert.False(lHotel.Rooms["900001"].Active);
         }
 
         [Fact]
-        public void Job5_DeactivateBDCRoomsByVenueAndByHotelCodeDeactivatesAllItsRooms()
+        public void DeactivateBDCRoomsByVenueAndByHotelCodeDeactivatesAllItsRooms()
         {
             string lCode = UploadRooms().ChannelProperty.HotelCode;
             BookingComStandIn.Hotel lHotel = BDC.Hotels[lCode];
@@ -147,7 +158,7 @@ namespace WEB2API.Tests
         }
 
         [Fact]
-        public void Job6_BDCRatesCreatesTheRatePlansAndBDCRates1OverlaysThemInsteadOfCreatingThemTwice()
+        public void BDCRatesCreatesTheRatePlansAndBDCRates1OverlaysThemInsteadOfCreatingThemTwice()
         {
             SdlDB.BDCUploadStruct lDetails = UploadRates();
             BookingComStandIn.Hotel lHotel = BDC.Hotels[lDetails.ChannelProperty.HotelCode];
@@ -164,7 +175,7 @@ namespace WEB2API.Tests
         }
 
         [Fact]
-        public void Job6_GetRateCodesTakesTheRateIdAfterTheVenueIdOnly()
+        public void GetRateCodesTakesTheRateIdAfterTheVenueIdOnly()
         {
             SdlDB.Execute("INSERT INTO RateName (RateNameID, VenueID, RateName) VALUES (5, 12, 'Other Rate'), (125, 12, 'Weekly Rate')");
 
@@ -174,7 +185,7 @@ namespace WEB2API.Tests
         }
 
         [Fact]
-        public void Job7_UploadProductsLinksEachRoomToItsRatesAndRemovesRatePlansTheVenueNoLongerHas()
+        public void UploadProductsLinksEachRoomToItsRatesAndRemovesRatePlansTheVenueNoLongerHas()
         {
             SdlDB.BDCUploadStruct lDetails = UploadRates();
             BookingComStandIn.Hotel lHotel = BDC.Hotels[lDetails.ChannelProperty.HotelCode];

@@ -72,7 +72,7 @@ namespace WEB2API
                 xSB.Append("</Name></Names><Addresses><Address>");
                 xSB.Append("<AddressLine>" + SecurityElement.Escape(pChannelProperty.PostalAddress) + "</AddressLine>");
                 xSB.Append("<CityName>" + SecurityElement.Escape(pChannelProperty.PostalCity) + "</CityName>");
-                xSB.Append("<PostalCode>" + SecurityElement.Escape(pChannelProperty.PostalCode) + " </PostalCode>");
+                xSB.Append("<PostalCode>" + SecurityElement.Escape(pChannelProperty.PostalCode) + "</PostalCode>");
                 xSB.Append("<CountryName>" + SecurityElement.Escape(xPostalCountryCode) + "</CountryName>");
                 xSB.Append("</Address></Addresses>");
                 xSB.Append("<Emails><Email>" + xAdminEmail + "</Email></Emails>");

@@ -117,7 +117,7 @@ namespace WEB2API
                             if (!lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["HotelInfo"]["Languages"].IsNullOrEmpty() && !lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["HotelInfo"]["Languages"]["Language"].IsNullOrEmpty())
                             {
                                 lReturn.ChannelProperty.LanguagesSpoken = "";
-                                foreach (JToken lLanguage in lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["HotelInfo"]["Languages"].Children().ToList())
+                                foreach (JToken lLanguage in lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["HotelInfo"]["Languages"]["Language"].Children().ToList())
                                 {
                                     JToken lLanguageCode = getToken(lLanguage);
                                     if (lLanguageCode != null && !lLanguageCode["@LanguageCode"].IsNullOrEmpty())
@@ -468,7 +468,7 @@ namespace WEB2API
 
                             if (!lPolicies["CancelPolicy"].IsNullOrEmpty() && !lPolicies["CancelPolicy"]["CancelPenalty"].IsNullOrEmpty())
                             {
-                                foreach (JToken lCancelPenalty in lPolicies["CancelPolicy"].Children().ToList().Children())
+                                foreach (JToken lCancelPenalty in lPolicies["CancelPolicy"]["CancelPenalty"].Children().ToList())
                                 {
                                     JObject lInnerCancelPenalty = (JObject)getToken(lCancelPenalty);
 
@@ -487,7 +487,7 @@ namespace WEB2API
                             if (!lPolicies["FeePolicies"].IsNullOrEmpty()
                                 && !lPolicies["FeePolicies"]["FeePolicy"].IsNullOrEmpty())
                             {
-                                foreach (JToken lFeePolicy in lPolicies["FeePolicies"].Children().ToList())
+                                foreach (JToken lFeePolicy in (lPolicies["FeePolicies"]["FeePolicy"] as JArray ?? new JArray(lPolicies["FeePolicies"]["FeePolicy"])))
                                 {
                                     JToken lFeePolicyItem = getToken(lFeePolicy);
 
@@ -653,23 +653,23 @@ namespace WEB2API
                                                 foreach (JToken lNumber in lContactInfo["Phones"].Children().ToList().Children())
                                                 {
                                                     JToken lContactNumber = getToken(lNumber);
-                                                    if (!lContactNumber["@PhonesNumber"].IsNullOrEmpty())
+                                                    if (!lContactNumber["@PhoneNumber"].IsNullOrEmpty())
                                                     {
                                                         if (!lContactNumber["@PhoneTechType"].IsNullOrEmpty())
                                                         {
                                                             switch (lContactNumber["@PhoneTechType"].ToString())
                                                             {
                                                                 case "5":
-                                                                    lReturn.ChannelProperty.AdminCell = lContactNumber["@PhonesNumber"].ToString();
+                                                                    lReturn.ChannelProperty.AdminCell = lContactNumber["@PhoneNumber"].ToString();
                                                                     break;
                                                                 default:
-                                                                    lReturn.ChannelProperty.AdminTell = lContactNumber["@PhonesNumber"].ToString();
+                                                                    lReturn.ChannelProperty.AdminTell = lContactNumber["@PhoneNumber"].ToString();
                                                                     break;
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            lReturn.ChannelProperty.AdminTell = lContactNumber["@PhonesNumber"].ToString();
+                                                            lReturn.ChannelProperty.AdminTell = lContactNumber["@PhoneNumber"].ToString();
                                                         }
                                                     }
                                                 }
@@ -742,7 +742,7 @@ namespace WEB2API
                                                                 lReturn.ChannelProperty.SecurityDepositAmount = Convert.ToDecimal(lOption2["#text"].ToString(), System.Globalization.CultureInfo.GetCultureInfo("en"));
                                                                 break;
                                                             case "SecurityDepositCollectNumDays":
-                                                                lReturn.ChannelProperty.SecurityDepositAmount = Convert.ToInt32(lOption2["#text"].ToString(), System.Globalization.CultureInfo.GetCultureInfo("en"));
+                                                                lReturn.ChannelProperty.SecurityDepositCollectNumDays = Convert.ToInt32(lOption2["#text"].ToString(), System.Globalization.CultureInfo.GetCultureInfo("en"));
                                                                 break;
                                                             case "SecurityDepositReturnMethod":
                                                                 lReturn.ChannelProperty.SecurityDepositReturnMethod = lOption2["#text"].ToString();
