@@ -1,4 +1,4 @@
-// Jobs 8 to 11 through the Booking.com stand-in: promotions, opportunities, guest reviews and reservation reports.
+// Promotions, opportunities, guest reviews and reservation reports through the Booking.com stand-in.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,7 +46,7 @@ namespace WEB2API.Tests
         }
     }
 
-    // Job 8
+    // UploadPromotions, GetAllPromotions
     public class PromotionTests
     {
         private readonly BookingComStandIn.Hotel mHotel = UploadedVenue.Seed();
@@ -102,7 +102,7 @@ namespace WEB2API.Tests
             // made on Booking.com: the promotion already saved, one renamed in the database's Winter's place, and a new one
             mHotel.Promotions["9001"] = XElement.Parse("<promotion id='9001' name='Last minute' type='last_minute' active='1'><last_minute unit='days' value='2'/></promotion>");
             mHotel.Promotions["9002"] = XElement.Parse("<promotion id='9002' name='Winter' type='basic' active='1'><discount value='5.00'/></promotion>");
-            mHotel.Promotions["9003"] = XElement.Parse(@"<promotion id='9003' name='Extranet deal' type='basic' active='1' target_channel='public'>
+            mHotel.Promotions["9003"] = XElement.Parse(@"<promotion id='9003' name='Extranet deal' type='basic' active='1' target_channel='public' no_cc_required='1'>
                 <book_date start='2030-01-01' end='2030-01-31'/><stay_date start='2030-02-01' end='2030-02-28'/>
                 <rooms><room id='R-101'/></rooms><parent_rates><parent_rate id='P-22'/></parent_rates><discount value='15.00'/></promotion>");
 
@@ -111,6 +111,7 @@ namespace WEB2API.Tests
             Assert.Equal(new[] { "Extranet deal/9003", "Last minute/9001", "Winter/9002" }, lAll.Select(P => P.Name + "/" + P.BDCPromoNumber).OrderBy(N => N));
             BDCPromotion lDeal = lAll.Single(P => P.Name == "Extranet deal");
             Assert.Equal(15m, lDeal.Discount);
+            Assert.False(lDeal.RequireCC);      // no_cc_required: Booking.com takes it without a card
             Assert.Equal(new[] { 101 }, lDeal.Rooms);
             Assert.Equal(new[] { 22 }, lDeal.Rates);
             Assert.Equal(new DateTime(2030, 2, 28), lDeal.StayTo);
@@ -119,7 +120,7 @@ namespace WEB2API.Tests
         }
     }
 
-    // Job 9
+    // GetOpportunities, ImplementDismissOpportunity
     public class OpportunityTests
     {
         public OpportunityTests()
@@ -130,8 +131,9 @@ namespace WEB2API.Tests
         [Fact]
         public void OpportunitiesComeWithTheirImagesAndADismissedOneIsNoLongerListed()
         {
-            UploadedVenue.BookingCom.AddOpportunity(UploadedVenue.HotelCode, "op-1", "Add photos", "content_quality", "Guests book<br>what they see", new byte[] { 137, 80, 78, 71 });
-            UploadedVenue.BookingCom.AddOpportunity(UploadedVenue.HotelCode, "op-2", "Open more dates", "availability", "Open dates<br/>for next year");
+            UploadedVenue.BookingCom.AddOpportunity(UploadedVenue.HotelCode, JObject.Parse(@"{ opportunity_id: 'op-1', title: 'Add photos', category: 'content_quality', description: 'Guests book<br>what they see',
+                cta: 'Upload photos', implementation: 'manual', instructions: 'Add twenty photos', url: 'https://admin.booking.example/photos' }"), new byte[] { 137, 80, 78, 71 });
+            UploadedVenue.BookingCom.AddOpportunity(UploadedVenue.HotelCode, JObject.Parse("{ opportunity_id: 'op-2', title: 'Open more dates', category: 'availability', description: 'Open dates<br/>for next year' }"));
 
             List<BDCOpportunity> lOpportunities = BookingCom.GetOpportunities(1, 5);
 
@@ -139,6 +141,8 @@ namespace WEB2API.Tests
             Assert.Equal("Content Quality", lOpportunities[0].Category);
             Assert.Equal("Add photos", lOpportunities[0].Title);
             Assert.Equal("Guests book\rwhat they see", lOpportunities[0].Description);
+            Assert.Equal(new[] { "Upload photos", "manual", "Add twenty photos", "https://admin.booking.example/photos" },
+                new[] { lOpportunities[0].CTA, lOpportunities[0].Implementation, lOpportunities[0].Instructions, lOpportunities[0].URL });
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, lOpportunities[0].Image);
             Assert.Equal("Open dates\rfor next year", lOpportunities[1].Description);
             Assert.Null(lOpportunities[1].Image);
@@ -162,7 +166,7 @@ namespace WEB2API.Tests
         }
     }
 
-    // Job 10
+    // GetGuestReviews, ReplyToReview, GetPropertyScores
     public class GuestReviewTests
     {
         public GuestReviewTests()
@@ -172,15 +176,15 @@ namespace WEB2API.Tests
 
         private static JObject Review(string pReviewID, int pDaysAgo, double pScore)
         {
-            return UploadedVenue.BookingCom.AddReview(UploadedVenue.HotelCode, pReviewID, DateTime.Now.AddDays(-pDaysAgo).Date.AddHours(10), pScore, "Stay " + pReviewID);
+            return UploadedVenue.BookingCom.AddReview(UploadedVenue.HotelCode, DateTime.Now.AddDays(-pDaysAgo).Date.AddHours(10), new JObject { ["review_id"] = pReviewID, ["score"] = pScore, ["headline"] = "Stay " + pReviewID });
         }
 
         [Fact]
         public void ReviewsAreReadOverEveryPageAndScoresAreTheAverages()
         {
-            JObject lFirst = UploadedVenue.BookingCom.AddReview(UploadedVenue.HotelCode, "rv-1", DateTime.Now.AddDays(-3).Date.AddHours(10), 8, "Lovely stay", "BK-1", "The breakfast", "Street noise");
+            JObject lFirst = UploadedVenue.BookingCom.AddReview(UploadedVenue.HotelCode, DateTime.Now.AddDays(-3).Date.AddHours(10), JObject.Parse(@"{ review_id: 'rv-1', score: 8, headline: 'Lovely stay',
+                reservation_id: 'BK-1', positive: 'The breakfast', negative: 'Street noise', language_code: 'de', reviewer: { name: 'Ann', country_code: 'gb', is_genius: true } }"));
             lFirst["scoring"]["clean"] = 6;
-            lFirst["reviewer"]["name"] = "Ann";
             Review("rv-2", 2, 9);
             Review("rv-3", 1, 10);      // three reviews: two pages of two
 
@@ -191,8 +195,8 @@ namespace WEB2API.Tests
             BDCGuestReviews lReview = lReviews[0];
             Assert.Equal(new object[] { "7001", "BK-1", DateTime.Now.AddDays(-3).Date.AddHours(10) }, new object[] { lReview.HotelCode, lReview.WebResNumber, lReview.CreatedDate });
             Assert.Equal(new[] { 8f, 6f, 8f }, new[] { lReview.Scoring.Score, lReview.Scoring.Clean, lReview.Scoring.Staff });
-            Assert.Equal(new object[] { "Ann", "gb", false }, new object[] { lReview.Reviewer.Name, lReview.Reviewer.CountryCode, lReview.Reviewer.IsGenius });
-            Assert.Equal(new[] { "en", "Lovely stay", "The breakfast", "Street noise" }, new[] { lReview.Content.LanguageCode, lReview.Content.Headline, lReview.Content.Positive, lReview.Content.Negative });
+            Assert.Equal(new object[] { "Ann", "gb", true }, new object[] { lReview.Reviewer.Name, lReview.Reviewer.CountryCode, lReview.Reviewer.IsGenius });
+            Assert.Equal(new[] { "de", "Lovely stay", "The breakfast", "Street noise" }, new[] { lReview.Content.LanguageCode, lReview.Content.Headline, lReview.Content.Positive, lReview.Content.Negative });
 
             BDCGuestReviews.BDCOvarallScore lScores = BookingCom.GetPropertyScores(1, out lMessage);
             Assert.Equal(string.Empty, lMessage);
@@ -213,6 +217,7 @@ namespace WEB2API.Tests
 
             lReview.Reply.Text = string.Empty;
             Assert.False(BookingCom.ReplyToReview(lReview, out lMessage));
+            Assert.Equal(string.Empty, lMessage);   // refused before sending: the review API would answer that a reply must not be empty
             lReview.Reply.Text = "Hello";
             lReview.ReviewID = "rv-9";
             Assert.False(BookingCom.ReplyToReview(lReview, out lMessage));
@@ -230,7 +235,7 @@ namespace WEB2API.Tests
         }
     }
 
-    // Job 11
+    // UploadBookingComReports
     public class ReservationReportTests
     {
         private int mReports;

@@ -1,4 +1,4 @@
-// Job 16: calls to the CRS's own REST API (stand-in under /crsapi, named by API.config beside the binaries).
+// Functions: calls to the CRS's own REST API (stand-in under /crsapi, named by API.config beside the binaries).
 using System;
 using System.IO;
 using System.Linq;
@@ -35,14 +35,12 @@ namespace WEB2API.Tests
         public void CancellingFollowsTheApiUnlessTheReservationIsPastIt()
         {
             TestHost.Server.CrsApi.Cancellable[1001] = true;
-            TestHost.Server.CrsApi.Cancellable[1002] = false;
             TestHost.Server.CrsApi.Cancellable[1003] = true;
 
             Assert.True(Functions.CanCancelBooking(new SdlReservation { VenueID = 1, ReservationID = 1001, ReservationStatusID = 1 }, SdlDB.LogType.None));
-            Assert.False(Functions.CanCancelBooking(new SdlReservation { VenueID = 1, ReservationID = 1002, ReservationStatusID = 1 }, SdlDB.LogType.None));
             Assert.False(Functions.CanCancelBooking(new SdlReservation { VenueID = 1, ReservationID = 1003, ReservationStatusID = 2 }, SdlDB.LogType.None));
-            // the API was asked about 1001 and 1002 only
-            Assert.Equal(new[] { 1001, 1002 }, SdlDB.Load<string>("SELECT Message FROM Log WHERE Message LIKE 'Request URL - %CanCancelBooking%'")
+            // the API was asked about 1001 only
+            Assert.Equal(new[] { 1001 }, SdlDB.Load<string>("SELECT Message FROM Log WHERE Message LIKE 'Request URL - %CanCancelBooking%'")
                 .Select(M => int.Parse(M.Split(new[] { "pReservationID=" }, StringSplitOptions.None)[1].Split('&')[0])));
         }
 

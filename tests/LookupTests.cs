@@ -1,4 +1,4 @@
-// Job 12: code look-ups.
+// Code look-ups: getBDCLanguage, getChargeFrequencyCode, getChargeFrequency.
 using Xunit;
 
 namespace WEB2API.Tests

@@ -1,4 +1,4 @@
-// Job 14: unsaved payment transactions, checked at VCS or ePay (stand-ins seeded by each test).
+// GetSavedTransactions, CheckSavedTransactions, GetEpayTransaction: unsaved payment transactions, checked at VCS or ePay (stand-ins seeded by each test).
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -30,46 +30,46 @@ namespace WEB2API.Tests
         [Fact]
         public void ApprovedTransactionsAreListedWithTheServiceThatApprovedThem()
         {
-            TestHost.Server.Vcs.AddTransaction("S123", "J14-VCS", "Approved", "Approved: auth 123456");
-            TestHost.Server.Epay.AddTransaction("J14-EPAY", "Approved", "lordalia-epay-app");
-            TestHost.Server.Vcs.AddTransaction("S123", "J14-DECLINED", "Declined");
-            TestHost.Server.Epay.AddTransaction("J14-DECLINED", "Declined");
-            AddUnsaved(1, 501, "J14-VCS", "S123");
-            AddUnsaved(1, 502, "J14-EPAY", "LORD01", true);
-            AddUnsaved(1, 503, "J14-DECLINED", "S123");
+            TestHost.Server.Vcs.AddTransaction("S123", "TX-VCS", "Approved", "Approved: auth 123456");
+            TestHost.Server.Epay.AddTransaction("TX-EPAY", "Approved", "lordalia-epay-app");
+            TestHost.Server.Vcs.AddTransaction("S123", "TX-DECLINED", "Declined");
+            TestHost.Server.Epay.AddTransaction("TX-DECLINED", "Declined");
+            AddUnsaved(1, 501, "TX-VCS", "S123");
+            AddUnsaved(1, 502, "TX-EPAY", "LORD01", true);
+            AddUnsaved(1, 503, "TX-DECLINED", "S123");
 
             List<JObject> lListed = Listed();
 
-            Assert.Equal(new[] { "J14-VCS", "J14-EPAY" }, lListed.Select(L => (string)L["VCSRefNum"]));
+            Assert.Equal(new[] { "TX-VCS", "TX-EPAY" }, lListed.Select(L => (string)L["VCSRefNum"]));
             Assert.Equal(new[] { "VCS", "EPAY" }, lListed.Select(L => (string)L["Result"]));
             Assert.Equal(new[] { "Accommodation", "Activities" }, lListed.Select(L => (string)L["Type"]));
             Assert.Equal("Seaside Lodge", (string)lListed[1]["VenueName"]);
             Assert.Equal(502, (int)lListed[1]["BookID"]);
-            Assert.Equal("No Unsaved Transactions Found", (string)Listed("J14-DECLINED").Single()["VenueName"]);
+            Assert.Equal("No Unsaved Transactions Found", (string)Listed("TX-DECLINED").Single()["VenueName"]);
         }
 
         [Fact]
         public void LordaliaTerminalsAndVenuesWithTheirOwnAccountGoToEpay()
         {
             // approved at VCS on the Lordalia test terminal, but that terminal's transactions are ePay's, which declined it
-            TestHost.Server.Vcs.AddTransaction("LORDT1", "J14-LORDT1", "Approved");
-            TestHost.Server.Epay.AddTransaction("J14-LORDT1", "Declined");
+            TestHost.Server.Vcs.AddTransaction("LORDT1", "TX-LORDT1", "Approved");
+            TestHost.Server.Epay.AddTransaction("TX-LORDT1", "Declined");
             // known at ePay only under venue 2's own merchant application
-            TestHost.Server.Epay.AddTransaction("J14-OWN", "Approved", "venue2-epay");
-            AddUnsaved(2, 601, "J14-LORDT1", "LORDT1");
-            AddUnsaved(2, 602, "J14-OWN", "");
+            TestHost.Server.Epay.AddTransaction("TX-OWN", "Approved", "venue2-epay");
+            AddUnsaved(2, 601, "TX-LORDT1", "LORDT1");
+            AddUnsaved(2, 602, "TX-OWN", "");
 
-            Assert.Equal(new[] { "J14-OWN:EPAY" }, Listed().Select(L => L["VCSRefNum"] + ":" + L["Result"]));
+            Assert.Equal(new[] { "TX-OWN:EPAY" }, Listed().Select(L => L["VCSRefNum"] + ":" + L["Result"]));
         }
 
         [Fact]
         public void CheckSavedTransactionsGivesTheResponseText()
         {
-            TestHost.Server.Vcs.AddTransaction("S123", "J14-CHECK-VCS", "Approved", "Approved: auth 654321");
-            TestHost.Server.Epay.AddTransaction("J14-CHECK-EPAY", "Approved by the bank");
+            TestHost.Server.Vcs.AddTransaction("S123", "TX-CHECK-VCS", "Approved", "Approved: auth 654321");
+            TestHost.Server.Epay.AddTransaction("TX-CHECK-EPAY", "Approved by the bank");
 
-            JObject lVcs = JObject.FromObject(VCSEpayAPI.CheckSavedTransactions(1, "J14-CHECK-VCS", out string lVcsResponse).Single());
-            JObject lEpay = JObject.FromObject(VCSEpayAPI.CheckSavedTransactions(1, "J14-CHECK-EPAY", out string lEpayResponse).Single());
+            JObject lVcs = JObject.FromObject(VCSEpayAPI.CheckSavedTransactions(1, "TX-CHECK-VCS", out string lVcsResponse).Single());
+            JObject lEpay = JObject.FromObject(VCSEpayAPI.CheckSavedTransactions(1, "TX-CHECK-EPAY", out string lEpayResponse).Single());
 
             Assert.Equal("Approved: auth 654321", lVcsResponse);
             Assert.Equal("VCS", (string)lVcs["Result"]);
@@ -81,12 +81,12 @@ namespace WEB2API.Tests
         [Fact]
         public void EpayTransactionIsTrueOnlyWhenApproved()
         {
-            TestHost.Server.Epay.AddTransaction("J14-OK", "Approved", "lordalia-epay-app");
-            TestHost.Server.Epay.AddTransaction("J14-NO", "Declined: insufficient funds", "lordalia-epay-app");
+            TestHost.Server.Epay.AddTransaction("TX-OK", "Approved", "lordalia-epay-app");
+            TestHost.Server.Epay.AddTransaction("TX-NO", "Declined: insufficient funds", "lordalia-epay-app");
 
-            Assert.True(VCSEpayAPI.GetEpayTransaction(1, "J14-OK", out string lApproved));
+            Assert.True(VCSEpayAPI.GetEpayTransaction(1, "TX-OK", out string lApproved));
             Assert.Equal("Approved", lApproved);
-            Assert.False(VCSEpayAPI.GetEpayTransaction(1, "J14-NO", out string lDeclined));
+            Assert.False(VCSEpayAPI.GetEpayTransaction(1, "TX-NO", out string lDeclined));
             Assert.Equal("Declined: insufficient funds", lDeclined);
         }
     }

@@ -1,4 +1,4 @@
-// Job 1's validation: BDCHotel checks the venue's details before anything is sent to Booking.com.
+// BDCHotel's validation: it checks the venue's details before anything is sent to Booking.com.
 using SPMS2CRS;
 using Xunit;
 

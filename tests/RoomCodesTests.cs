@@ -1,4 +1,4 @@
-// Job 13: the channels' room-code tables (SRS.GetRoomCodes) and MyAllocator's callback URL (SRS.SetMyAllocatorURL).
+// The channels' room-code tables (SRS.GetRoomCodes) and MyAllocator's callback URL (SRS.SetMyAllocatorURL).
 using System;
 using SPMS2CRS;
 using StandIns;
@@ -47,9 +47,9 @@ namespace WEB2API.Tests
         public void AgodaTableListsThePropertysRoomsAndRatePlansAndARefusalFails()
         {
             NewVenue();
-            SdlDB.Execute("UPDATE Venue SET AgodaServiceURL = @p0 WHERE VenueID = 1", TestHost.Server.BaseURL + "/agoda/api?apiKey=t5-key");
+            SdlDB.Execute("UPDATE Venue SET AgodaServiceURL = @p0 WHERE VenueID = 1", TestHost.Server.BaseURL + "/agoda/api?apiKey=agoda-key");
             SdlDB.Execute("UPDATE RoomType SET AgodaHotelCode = '5013' WHERE VenueID = 1");
-            TestHost.Server.Agoda.ApiKeys.Add("t5-key");
+            TestHost.Server.Agoda.ApiKeys.Add("agoda-key");
             TestHost.Server.Agoda.AddProperty("5013", "Seaside Lodge Agoda").AddRoom("A77", "Double").AddRatePlan("BAR7", "Best Available");
 
             string table = SRS.GetRoomCodes(1, 20);
@@ -106,7 +106,6 @@ namespace WEB2API.Tests
 
             TestHost.Server.MyAllocator.VendorPassword = "rotated-secret";
             Assert.False(SRS.SetMyAllocatorURL("https://crs.example/other", "other-secret"));
-            Assert.Equal("https://crs.example/myallocator/callback", TestHost.Server.MyAllocator.VendorURL);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Job 17: the web helpers the jobs ride on, called as a host would (the Booking.com stand-in in-process).
+// The web helpers the uploads and look-ups ride on, called as a host would (the Booking.com stand-in in-process).
 using SPMS2CRS;
 using Xunit;
 

@@ -23,13 +23,10 @@ namespace StandIns
             public Property AddRatePlan(string pId, string pName) { RatePlans.Add(new Code { Id = pId, Name = pName }); return this; }
         }
 
-        public string BaseURL;
         /// <summary>API keys Agoda accepts (the apiKey query parameter of the venue's Agoda URL).</summary>
         public readonly HashSet<string> ApiKeys = new HashSet<string>();
         /// <summary>Properties by Agoda property id.</summary>
         public readonly Dictionary<string, Property> Properties = new Dictionary<string, Property>();
-        /// <summary>Property ids asked for, in order (for test assertions).</summary>
-        public readonly List<string> Requested = new List<string>();
 
         public Property AddProperty(string pId, string pName)
         {
@@ -78,7 +75,6 @@ namespace StandIns
             XElement result = new XElement("result");
             foreach (string id in ids)
             {
-                Requested.Add(id);
                 Property property;
                 if (id == null || !Properties.TryGetValue(id, out property))
                     return Error("404", "Property " + id + " not found");

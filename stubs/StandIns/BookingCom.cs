@@ -1,6 +1,6 @@
 // Booking.com stand-in: replaces Booking.com's supply-xml service (the OTA and xml endpoints under /hotels/...),
 // its review API (/review-api/...), its opportunity API (/opportunity-api/...) and the opportunity images
-// (served here under /opportunity-images/...). Written from what WEB2API sends and reads (ENDPOINTS.md sections 1, 2).
+// (served here under /opportunity-images/...). Written from what WEB2API sends and reads.
 // State in memory: accounts, legal entities, hotels (content, status, rooms, rate plans, products, promotions,
 // reviews, opportunities) and reservations. Codes are generated; lists are computed from the state.
 // Every answer is HTTP 200; errors are in the body: OTA <Errors><Error ShortText/>, xml/* <fault code string/>
@@ -30,7 +30,7 @@ namespace StandIns
         public class Hotel
         {
             public string Code, Name, LegalEntityID, Status = "Open";
-            /// <summary>The HotelDescriptiveContent last uploaded (B8), namespaces removed; null for a seeded hotel.</summary>
+            /// <summary>The HotelDescriptiveContent last uploaded (OTA_HotelDescriptiveContentNotif), namespaces removed; null for a seeded hotel.</summary>
             public XElement Content;
             public readonly Dictionary<string, Room> Rooms = new Dictionary<string, Room>();
             public readonly Dictionary<string, string> RatePlans = new Dictionary<string, string>();
@@ -53,17 +53,16 @@ namespace StandIns
         public readonly Dictionary<string, LegalEntity> LegalEntities = new Dictionary<string, LegalEntity>();
         public readonly Dictionary<string, Hotel> Hotels = new Dictionary<string, Hotel>();
         public readonly Dictionary<string, Reservation> Reservations = new Dictionary<string, Reservation>();
-        /// <summary>Every accepted reporting request (B15), credentials removed.</summary>
+        /// <summary>Every accepted reporting request (/hotels/xml/reporting), credentials removed.</summary>
         public readonly List<XElement> Reports = new List<XElement>();
-        /// <summary>Every accepted opportunity action, as "hotel/opportunity_id/action".</summary>
-        public readonly List<string> OpportunityActions = new List<string>();
 
         private const string mDeclaration = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>";
         private const string mStampFormat = "yyyy-MM-dd HH:mm:ss";
         private static readonly CultureInfo mInvariant = CultureInfo.InvariantCulture;
         private static readonly string[] mScoreKeys = { "review_score", "clean", "comfort", "facilities", "location", "services", "staff", "value" };
+        private static readonly string[] mOpportunityKeys = { "opportunity_id", "title", "category", "description", "cta", "destination_api", "implementation", "instructions", "url" };
         private static readonly string[] mReports = { "is_no_show", "cc_is_invalid", "cancel_reservation_invalid_cc" };
-        // Booking.com room-type codes (Room/@RoomType in B3) and the names B9 gives back in GuestRoom/@RoomTypeName.
+        // Booking.com room-type codes (Room/@RoomType in OTA_HotelInvNotif) and the names OTA_HotelDescriptiveInfo gives back in GuestRoom/@RoomTypeName.
         private static readonly Dictionary<string, string> mRoomTypeNames = new Dictionary<string, string>
         {
             { "1", "Apartment" }, { "4", "Quadruple" }, { "5", "Suite" }, { "7", "Triple" }, { "8", "Twin" }, { "9", "Double" },
@@ -86,41 +85,38 @@ namespace StandIns
             return Hotels[pHotelCode] = new Hotel { Code = pHotelCode, Name = pName, LegalEntityID = pLegalEntityID };
         }
 
-        /// <summary>Adds a guest review in the review API's shape; sub-scores equal the score (change them on the returned object).</summary>
-        public JObject AddReview(string pHotelCode, string pReviewID, DateTime pCreated, double pScore, string pHeadline,
-            string pReservationID = "", string pPositive = "", string pNegative = "")
+        /// <summary>Adds a guest review in the review API's shape, its fields from pItem (review_id, score, headline, reservation_id, positive,
+        /// negative, language_code, reviewer {name, country_code, is_genius}); sub-scores equal the score (change them on the returned object).</summary>
+        public JObject AddReview(string pHotelCode, DateTime pCreated, JToken pItem)
         {
             JObject scoring = new JObject();
             foreach (string key in mScoreKeys)
-                scoring[key] = pScore;
+                scoring[key] = pItem["score"];
             JObject review = new JObject
             {
-                ["review_id"] = pReviewID,
+                ["review_id"] = pItem["review_id"],
                 ["created_timestamp"] = pCreated.ToString(mStampFormat, mInvariant),
                 ["last_change_timestamp"] = pCreated.ToString(mStampFormat, mInvariant),
-                ["reservation_id"] = pReservationID,
+                ["reservation_id"] = pItem["reservation_id"] ?? "",
                 ["scoring"] = scoring,
-                ["reviewer"] = new JObject { ["name"] = "Guest", ["country_code"] = "gb", ["is_genius"] = false },
-                ["content"] = new JObject { ["language_code"] = "en", ["headline"] = pHeadline, ["positive"] = pPositive, ["negative"] = pNegative },
+                ["reviewer"] = pItem["reviewer"],
+                ["content"] = new JObject { ["language_code"] = pItem["language_code"], ["headline"] = pItem["headline"], ["positive"] = pItem["positive"] ?? "", ["negative"] = pItem["negative"] ?? "" },
                 ["reply"] = null
             };
             HotelOrNew(pHotelCode).Reviews.Add(review);
             return review;
         }
 
-        /// <summary>Adds an opportunity; its image (if any) is served at BaseURL/opportunity-images/{hotel}/{id}.</summary>
-        public JObject AddOpportunity(string pHotelCode, string pOpportunityID, string pTitle, string pCategory, string pDescription, byte[] pImage = null)
+        /// <summary>Adds an opportunity, its fields from pItem (the opportunity API's keys); its image (if any) is served at BaseURL/opportunity-images/{hotel}/{id}.</summary>
+        public JObject AddOpportunity(string pHotelCode, JToken pItem, byte[] pImage = null)
         {
             Hotel hotel = HotelOrNew(pHotelCode);
-            JObject opportunity = new JObject
-            {
-                ["opportunity_id"] = pOpportunityID, ["title"] = pTitle, ["category"] = pCategory, ["description"] = pDescription,
-                ["cta"] = "Implement", ["destination_api"] = "", ["implementation"] = "automatic", ["instructions"] = "",
-                ["url"] = "https://admin.booking.example/opportunities/" + pOpportunityID
-            };
+            JObject opportunity = new JObject();
+            foreach (string key in mOpportunityKeys)
+                opportunity[key] = pItem[key] ?? "";
             hotel.Opportunities.Add(opportunity);
             if (pImage != null)
-                hotel.OpportunityImages[pOpportunityID] = pImage;
+                hotel.OpportunityImages[(string)pItem["opportunity_id"]] = pImage;
             return opportunity;
         }
 
@@ -141,15 +137,9 @@ namespace StandIns
             foreach (JToken item in Items(pSeed, "hotels"))
                 AddHotel((string)item["hotel_code"], (string)item["name"], (string)item["legal_entity_id"]);
             foreach (JToken item in Items(pSeed, "reviews"))
-            {
-                JObject review = AddReview((string)item["hotel_code"], (string)item["review_id"], DateTime.Now.AddDays(-(int)item["days_ago"]),
-                    (double)item["score"], (string)item["headline"], (string)item["reservation_id"] ?? "", (string)item["positive"] ?? "", (string)item["negative"] ?? "");
-                if (item["reviewer"] != null)
-                    ((JObject)review["reviewer"]).Merge(item["reviewer"]);
-            }
+                AddReview((string)item["hotel_code"], DateTime.Now.AddDays(-(int)item["days_ago"]), item);
             foreach (JToken item in Items(pSeed, "opportunities"))
-                AddOpportunity((string)item["hotel_code"], (string)item["opportunity_id"], (string)item["title"], (string)item["category"],
-                    (string)item["description"], item["image_base64"] == null ? null : Convert.FromBase64String((string)item["image_base64"]));
+                AddOpportunity((string)item["hotel_code"], item, item["image_base64"] == null ? null : Convert.FromBase64String((string)item["image_base64"]));
             foreach (JToken item in Items(pSeed, "reservations"))
                 AddReservation((string)item["reservation_id"], (string)item["hotel_code"], Items(item, "room_reservation_ids").Select(x => (string)x).ToArray());
         }
@@ -326,9 +316,9 @@ namespace StandIns
 
         #endregion
 
-        #region supply-xml OTA endpoints (B1, B3, B5, B8, B9, B10)
+        #region supply-xml OTA endpoints (/hotels/ota/...)
 
-        // B1: New allocates a code (echoed in RatePlanCrossRef), Overlay renames, Remove deletes the plan and its products.
+        // OTA_HotelRatePlanNotif: New allocates a code (echoed in RatePlanCrossRef), Overlay renames, Remove deletes the plan and its products.
         private string RatePlanNotif(XElement pDoc)
         {
             XElement plans = Need(pDoc.Element("RatePlans"), "RatePlans");
@@ -363,7 +353,7 @@ namespace StandIns
             return Success("OTA_HotelRatePlanNotif", crossRefs.HasElements ? crossRefs : null);
         }
 
-        // B3: Initial creates a room (code echoed in InventoryCrossRef), Overlay/Active updates and reactivates, Overlay/Deactivated deactivates.
+        // OTA_HotelInvNotif: Initial creates a room (code echoed in InventoryCrossRef), Overlay/Active updates and reactivates, Overlay/Deactivated deactivates.
         private string InvNotif(XElement pDoc)
         {
             XElement products = Need(Ota(pDoc).Element("SellableProducts"), "SellableProducts");
@@ -399,7 +389,7 @@ namespace StandIns
             return Success("OTA_HotelInvNotif", crossRefs.HasElements ? crossRefs : null);
         }
 
-        // B5: New/Overlay upsert the product (room x rate plan, with its meal plan and policies), Remove deletes it.
+        // OTA_HotelProductNotif: New/Overlay upsert the product (room x rate plan, with its meal plan and policies), Remove deletes it.
         private string ProductNotif(XElement pDoc)
         {
             XElement products = Need(pDoc.Element("HotelProducts"), "HotelProducts");
@@ -431,7 +421,7 @@ namespace StandIns
             return Success("OTA_HotelProductNotif");
         }
 
-        // B8: New creates a hotel with a generated code (first UniqueID/@ID), Overlay replaces the stored content.
+        // OTA_HotelDescriptiveContentNotif: New creates a hotel with a generated code (first UniqueID/@ID), Overlay replaces the stored content.
         private string DescriptiveContentNotif(XElement pDoc)
         {
             XElement content = Need(pDoc.Element("HotelDescriptiveContents")?.Element("HotelDescriptiveContent"), "HotelDescriptiveContent");
@@ -458,7 +448,7 @@ namespace StandIns
             return Success("OTA_HotelDescriptiveContentNotif", new XElement("UniqueID", new XAttribute("Type", "10"), new XAttribute("ID", hotel.Code)));
         }
 
-        // B9: the stored content, with FacilityInfo/GuestRooms listing the hotel's active rooms (from B3) as PullBDCHotel reads them.
+        // OTA_HotelDescriptiveInfo: the stored content, with FacilityInfo/GuestRooms listing the hotel's active rooms (from OTA_HotelInvNotif) as PullBDCHotel reads them.
         private string DescriptiveInfo(XElement pDoc)
         {
             Hotel hotel = FindHotel((string)pDoc.Element("HotelDescriptiveInfos")?.Element("HotelDescriptiveInfo")?.Attribute("HotelCode"));
@@ -468,7 +458,7 @@ namespace StandIns
             if (facilities == null)
                 content.Add(facilities = new XElement("FacilityInfo"));
             XElement guestRooms = facilities.Element("GuestRooms");
-            // B8 sends the hotel's in-room amenities in one GuestRoom without a code; they apply to every room.
+            // OTA_HotelDescriptiveContentNotif sends the hotel's in-room amenities in one GuestRoom without a code; they apply to every room.
             string[] inRoom = guestRooms == null ? new string[0]
                 : guestRooms.Descendants("Amenity").Select(a => (string)a.Attribute("RoomAmenityCode")).Where(c => c != null).ToArray();
             guestRooms?.Remove();
@@ -493,7 +483,7 @@ namespace StandIns
                 guestRoom.Element("TPA_Extensions"));
         }
 
-        // B10: Open and Closed set the status, Check only reads it.
+        // OTA_HotelSummaryNotif: Open and Closed set the status, Check only reads it.
         private string SummaryNotif(XElement pDoc)
         {
             Hotel hotel = FindHotel((string)pDoc.Attribute("HotelCode"));
@@ -507,9 +497,9 @@ namespace StandIns
 
         #endregion
 
-        #region supply-xml xml endpoints (B11, B12, B15; the lists are in HandleXml)
+        #region supply-xml xml endpoints (promotions, reporting; the lists are in HandleXml)
 
-        // B11: without id a promotion is created (new id), with id it is replaced; either way it is active.
+        // /hotels/xml/promotions: without id a promotion is created (new id), with id it is replaced; either way it is active.
         private string UploadPromotion(XElement pDoc)
         {
             Hotel hotel = FindHotel((string)pDoc.Element("hotel_id"));
@@ -533,7 +523,7 @@ namespace StandIns
             return Xml(new XElement("ok", new XElement("id", id)));
         }
 
-        // B12: a deleted promotion stays listed, inactive.
+        // DELETE /hotels/xml/promotions: a deleted promotion stays listed, inactive.
         private string DeletePromotion(string pID, string pHotelCode)
         {
             Hotel hotel = FindHotel(pHotelCode);
@@ -544,7 +534,7 @@ namespace StandIns
             return Xml(new XElement("ok", new XElement("id", pID)));
         }
 
-        // B15: stay changes and reports (no-show, invalid card, cancellation for an invalid card) on a known reservation are enqueued.
+        // /hotels/xml/reporting: stay changes and reports (no-show, invalid card, cancellation for an invalid card) on a known reservation are enqueued.
         private string Report(XElement pDoc)
         {
             string id = (string)pDoc.Element("reservation_id"), hotel = (string)pDoc.Element("hotel_id");
@@ -574,7 +564,7 @@ namespace StandIns
 
         #endregion
 
-        #region review-api and opportunity-api (B14, B16)
+        #region review-api and opportunity-api
 
         private string HandleJson(HttpListenerContext pContext, string pPath, string pBody)
         {
@@ -594,7 +584,7 @@ namespace StandIns
             return null;
         }
 
-        // B14a: reviews changed since from_date, ReviewPageSize per page; meta.next_page is an absolute URL, null on the last page.
+        // GET review-api/properties/{hotel}/reviews: reviews changed since from_date, ReviewPageSize per page; meta.next_page is an absolute URL, null on the last page.
         private string ListReviews(Hotel pHotel, string pFromDate, string pPage)
         {
             DateTime from;
@@ -613,7 +603,7 @@ namespace StandIns
             });
         }
 
-        // B14b: the reply is stored on the review as {text, last_change_timestamp}.
+        // POST review-api/properties/{hotel}/reviews/{review_id}: the reply is stored on the review as {text, last_change_timestamp}.
         private string ReplyToReview(Hotel pHotel, string pReviewID, string pBody)
         {
             JObject review = pHotel.Reviews.Find(r => (string)r["review_id"] == pReviewID);
@@ -628,7 +618,7 @@ namespace StandIns
             return Json(new JObject { ["review_id"] = pReviewID, ["reply"] = review["reply"].DeepClone() });
         }
 
-        // B14c: each score is the average over the hotel's reviews.
+        // GET review-api/properties/{hotel}/score: each score is the average over the hotel's reviews.
         private static string Scores(Hotel pHotel)
         {
             JObject scores = new JObject();
@@ -640,7 +630,7 @@ namespace StandIns
             return Json(new JObject { ["scores"] = scores });
         }
 
-        // B16a: the image URL points at this stand-in.
+        // GET opportunity-api/properties/{hotel}/opportunities: the image URL points at this stand-in.
         private string ListOpportunities(Hotel pHotel)
         {
             return Json(new JObject
@@ -655,7 +645,7 @@ namespace StandIns
             });
         }
 
-        // B16b: implementing or dismissing an opportunity removes it.
+        // POST opportunity-api/properties/{hotel}/opportunities: implementing or dismissing an opportunity removes it.
         private string ActOnOpportunities(Hotel pHotel, string pBody)
         {
             JArray actions = JObject.Parse(pBody)["actions"] as JArray;
@@ -674,7 +664,6 @@ namespace StandIns
                         continue;
                     pHotel.Opportunities.Remove(opportunity);
                     pHotel.OpportunityImages.Remove(id);
-                    OpportunityActions.Add(pHotel.Code + "/" + id + "/" + verb);
                 }
             return Json(new JObject { ["processed"] = actions.Count });
         }

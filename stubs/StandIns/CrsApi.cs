@@ -21,7 +21,6 @@ namespace StandIns
         {
             public int NoteID;
             public int VenueID;
-            public int ActiveUserID;
             public JObject Note;
         }
 
@@ -82,7 +81,7 @@ namespace StandIns
                 if (!Notes.ContainsKey(noteID) || Notes[noteID].VenueID != venueID)
                     noteID = mNextNoteID++;
                 note["NoteID"] = noteID;
-                Notes[noteID] = new SavedNote { NoteID = noteID, VenueID = venueID, ActiveUserID = Number(pRequest, "pActiveUserID"), Note = note };
+                Notes[noteID] = new SavedNote { NoteID = noteID, VenueID = venueID, Note = note };
                 return "true";
             }
             if (pPath == "/notes/getnote" && method == "GET")

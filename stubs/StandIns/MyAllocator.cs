@@ -23,7 +23,6 @@ namespace StandIns
             public Property AddRoom(string pRoomId, string pLabel) { Rooms.Add(new Room { RoomId = pRoomId, Label = pLabel }); return this; }
         }
 
-        public string BaseURL;
         /// <summary>The CRS's vendor account with MyAllocator (seeded).</summary>
         public string VendorId, VendorPassword;
         /// <summary>Callback URL and password stored by VendorSet (null until set).</summary>

@@ -1,15 +1,13 @@
-// Stand-in for PayGate PayHOST (replaces https://secure.paygate.co.za: the SOAP SinglePaymentRequest at /payhost/process.trans
-// and the hosted payment page at /payweb/process.trans). Accounts (PayGateId -> password) are seeded; each accepted request
-// stores its order and is answered with a Redirect to the payment page (PAY_REQUEST_ID and CHECKSUM generated here);
+// Stand-in for PayGate PayHOST (replaces https://secure.paygate.co.za: the SOAP SinglePaymentRequest at /payhost/process.trans).
+// Accounts (PayGateId -> password) are seeded; each accepted request stores its order and is answered with a Redirect
+// to the payment page /payweb/process.trans (PAY_REQUEST_ID and CHECKSUM generated here; the page itself is not served);
 // a wrong account or a bad order is answered with a Status whose ResultDescription says why.
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Net;
 using System.Security;
 using System.Security.Cryptography;
 using System.Text;
-using System.Web;
 using System.Xml;
 using Newtonsoft.Json.Linq;
 
@@ -25,7 +23,6 @@ namespace StandIns
             public string MerchantOrderID;
             public string Currency;
             public int Amount; // in cents, as sent
-            public string TransactionDate;
             public string Title;
             public string FirstName;
             public string LastName;
@@ -52,9 +49,7 @@ namespace StandIns
         {
             if (pPath.Equals("/payhost/process.trans", StringComparison.OrdinalIgnoreCase))
                 StandInServer.Reply(pContext, SinglePayment(pBody));
-            else if (pPath.Equals("/payweb/process.trans", StringComparison.OrdinalIgnoreCase))
-                StandInServer.Reply(pContext, PaymentPage(HttpUtility.ParseQueryString(pBody ?? string.Empty)), "text/html");
-            else if (pPath.StartsWith("/payhost/", StringComparison.OrdinalIgnoreCase) || pPath.StartsWith("/payweb/", StringComparison.OrdinalIgnoreCase))
+            else if (pPath.StartsWith("/payhost/", StringComparison.OrdinalIgnoreCase))
                 StandInServer.Reply(pContext, "Not found: " + pPath, "text/plain", 404);
             else
                 return false;
@@ -80,7 +75,6 @@ namespace StandIns
                 PayGateID = payGateID,
                 MerchantOrderID = Text(payment, "Order", "MerchantOrderId"),
                 Currency = Text(payment, "Order", "Currency"),
-                TransactionDate = Text(payment, "Order", "TransactionDate"),
                 Title = Text(payment, "Customer", "Title"),
                 FirstName = Text(payment, "Customer", "FirstName"),
                 LastName = Text(payment, "Customer", "LastName"),
@@ -105,24 +99,6 @@ namespace StandIns
             return Envelope("<ns2:Status><ns2:StatusName>Completed</ns2:StatusName><ns2:TransactionStatusCode>0</ns2:TransactionStatusCode></ns2:Status>"
                 + "<ns2:Redirect><ns2:RedirectUrl>" + SecurityElement.Escape(BaseURL + "/payweb/process.trans") + "</ns2:RedirectUrl>"
                 + UrlParam("PAY_REQUEST_ID", order.PayRequestID) + UrlParam("CHECKSUM", order.Checksum) + "</ns2:Redirect>");
-        }
-
-        private string PaymentPage(NameValueCollection pForm)
-        {
-            Order order = null;
-            foreach (Order candidate in Orders.Values)
-                if (candidate.PayRequestID == pForm["PAY_REQUEST_ID"])
-                    order = candidate;
-            string body;
-            if (order == null)
-                body = "<h1>Payment request not found</h1>";
-            else if (order.Checksum != pForm["CHECKSUM"])
-                body = "<h1>Checksum mismatch</h1>";
-            else
-                body = "<h1>Pay " + order.Currency + " " + (order.Amount / 100m).ToString("0.00") + "</h1><p>Order " + WebUtility.HtmlEncode(order.MerchantOrderID)
-                    + " for " + WebUtility.HtmlEncode((order.Title + " " + order.FirstName + " " + order.LastName).Trim()) + " (" + WebUtility.HtmlEncode(order.Email) + ")</p>"
-                    + "<p><a href=\"" + WebUtility.HtmlEncode(order.ReturnURL) + "\">Return to the merchant</a></p>";
-            return "<html><head><title>PayGate payment</title></head><body>" + body + "</body></html>";
         }
 
         private static string Checksum(Order pOrder, string pPassword)
