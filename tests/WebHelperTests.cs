@@ -23,6 +23,11 @@ namespace WEB2API.Tests
             Assert.Equal("Seaside Hospitality (Pty) Ltd", WEB2API.GetSingleNode(WEB2API.GetNodes(lAnswer, "legalentity")[0], "@companyname"));
 
             Assert.Contains("Authentication failed", WEB2API.doWebRequest(lRequest, false, "crs-integrator", "wrong"));
+
+            SdlDB.Execute("UPDATE IntegratorAccount SET Password = 'schlüssel-geheim' WHERE ChannelID = 84");
+            TestHost.Server.BookingCom.AddAccount("crs-integrator", "schlüssel-geheim");
+            lAnswer = WEB2API.doWebRequest(new SdlVenue(), string.Empty, string.Empty, 84, lRequest.URL);
+            Assert.Equal("Seaside Hospitality (Pty) Ltd", WEB2API.GetSingleNode(WEB2API.GetNodes(lAnswer, "legalentity")[0], "@companyname"));
             Assert.Equal(SdlDB.LogType.None, WEB2API.GetLogType(-5));
         }
     }

@@ -71,7 +71,7 @@ namespace WEB2API
                                                              new XElement("hotel_id", HotelCode)
                                                              );
 
-                            byte[] byteArray = Encoding.ASCII.GetBytes(postData.ToString());
+                            byte[] byteArray = Encoding.UTF8.GetBytes(postData.ToString());
 
                             webRequest.ContentLength = byteArray.Length;
                             using (Stream dataStream = webRequest.GetRequestStream())
@@ -316,7 +316,7 @@ namespace WEB2API
 
                     if (!string.IsNullOrEmpty(hotelInfo.HotelCode))
                     {
-                        responseFromServer = String.Empty;
+                        responseFromServer = String.Empty; error = false;
 
                         HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create(mMyAllocatorURL + "/pms/v201804/json/RoomList");
                         WEB2API.TLSValidator.OverrideValidation();
@@ -549,7 +549,7 @@ namespace WEB2API
                 http.ProtocolVersion = HttpVersion.Version10;
                 http.Method = "POST";
                 http.ContentType = "application/json";
-                byte[] byteArray = Encoding.ASCII.GetBytes(jsonText);
+                byte[] byteArray = Encoding.UTF8.GetBytes(jsonText);
                 http.ContentLength = byteArray.Length;
 
                 using (Stream dataStream = http.GetRequestStream())

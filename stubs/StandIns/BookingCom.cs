@@ -205,7 +205,7 @@ namespace StandIns
             return user != null && Accounts.TryGetValue(user, out known) && known == password ? user : null;
         }
 
-        /// <summary>A credential field of the body; read by pattern, as the library does not escape them.</summary>
+        /// <summary>A credential field of the body, read by pattern and unescaped.</summary>
         private static string Field(string pBody, string pTag)
         {
             Match match = Regex.Match(pBody ?? string.Empty, "<" + pTag + ">(.*?)</" + pTag + ">", RegexOptions.Singleline);

@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Net.Security;
 using System.Net;
+using System.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Collections.Generic;
 
@@ -113,7 +114,7 @@ namespace WEB2API
 
                 if (pRequestStruct.Method == "POST" && !string.IsNullOrEmpty(pRequestStruct.Data))
                 {
-                    byte[] byteArray = Encoding.ASCII.GetBytes(pRequestStruct.Data);
+                    byte[] byteArray = Encoding.UTF8.GetBytes(pRequestStruct.Data);
                     webRequest.ContentLength = byteArray.Length;
                     using (Stream stream = webRequest.GetRequestStream())
                         stream.Write(byteArray, 0, byteArray.Length);
@@ -165,7 +166,7 @@ namespace WEB2API
 
                 if (pRequestStruct.Method == "POST" && !string.IsNullOrEmpty(pRequestStruct.Data))
                 {
-                    byte[] byteArray = Encoding.ASCII.GetBytes(pRequestStruct.Data);
+                    byte[] byteArray = Encoding.UTF8.GetBytes(pRequestStruct.Data);
                     webRequest.ContentLength = byteArray.Length;
                     using (Stream stream = webRequest.GetRequestStream())
                         stream.Write(byteArray, 0, byteArray.Length);
@@ -208,7 +209,7 @@ namespace WEB2API
 
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.LoadXml(pXML.Replace("&", "&amp;"));
+            doc.LoadXml(Regex.Replace(pXML, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;"));
 
             if (doc == null)
                 return null;
@@ -300,13 +301,12 @@ namespace WEB2API
                 webRequest.ContentType = "application/x-www-form-urlencoded";
 
                 //Encode the XMLString POST data
-                byte[] byteArray = Encoding.ASCII.GetBytes(data);
+                byte[] byteArray = Encoding.UTF8.GetBytes(data);
 
                 webRequest.ContentLength = byteArray.Length;
 
-                Stream dataStream = webRequest.GetRequestStream();
-                dataStream.Write(byteArray, 0, byteArray.Length);
-                dataStream.Close();
+                using (Stream dataStream = webRequest.GetRequestStream())
+                    dataStream.Write(byteArray, 0, byteArray.Length);
 
                 using (HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse())
                     using (StreamReader sr = new StreamReader(webResponse.GetResponseStream()))
@@ -355,13 +355,12 @@ namespace WEB2API
                 webRequest.ContentType = "application/x-www-form-urlencoded";
 
                 //Encode the XMLString POST data
-                byte[] byteArray = Encoding.ASCII.GetBytes(data);
+                byte[] byteArray = Encoding.UTF8.GetBytes(data);
 
                 webRequest.ContentLength = byteArray.Length;
 
-                Stream dataStream = webRequest.GetRequestStream();
-                dataStream.Write(byteArray, 0, byteArray.Length);
-                dataStream.Close();
+                using (Stream dataStream = webRequest.GetRequestStream())
+                    dataStream.Write(byteArray, 0, byteArray.Length);
 
                 using (HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse())
                     using (StreamReader sr = new StreamReader(webResponse.GetResponseStream()))
@@ -402,7 +401,7 @@ namespace WEB2API
             {
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
-                doc.LoadXml(pXML.Replace("&", "&amp;"));
+                doc.LoadXml(Regex.Replace(pXML, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;"));
 
                 // Return a JSON Object
                 retVal = JObject.Parse(JsonConvert.SerializeXmlNode(doc));
@@ -430,9 +429,9 @@ namespace WEB2API
                     if (pAuthorizeHeader)
                         return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(userName + ":" + password));
                     else if (!string.IsNullOrEmpty(pHotelCode))
-                        return "<username>" + userName + "</username><password>" + password + "</password><hotel_id>" + pHotelCode + "</hotel_id>";
+                        return "<username>" + SecurityElement.Escape(userName) + "</username><password>" + SecurityElement.Escape(password) + "</password><hotel_id>" + pHotelCode + "</hotel_id>";
                     else
-                        return "<username>" + userName + "</username><password>" + password + "</password>";
+                        return "<username>" + SecurityElement.Escape(userName) + "</username><password>" + SecurityElement.Escape(password) + "</password>";
                 default:
                     return string.Empty;
             }
@@ -453,9 +452,9 @@ namespace WEB2API
                     if (pAuthorizeHeader)
                         return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(userName + ":" + password));
                     else if (!string.IsNullOrEmpty(pHotelCode))
-                        return "<username>" + userName + "</username><password>" + password + "</password><hotel_id>" + pHotelCode + "</hotel_id>";
+                        return "<username>" + SecurityElement.Escape(userName) + "</username><password>" + SecurityElement.Escape(password) + "</password><hotel_id>" + pHotelCode + "</hotel_id>";
                     else
-                        return "<username>" + userName + "</username><password>" + password + "</password>";
+                        return "<username>" + SecurityElement.Escape(userName) + "</username><password>" + SecurityElement.Escape(password) + "</password>";
                 default:
                     return string.Empty;
             }
