@@ -33,6 +33,11 @@ namespace WEB2API.Tests
             Assert.Equal(new object[] { "ZAR", 125050, "Ms Anna Guest", "anna@guest.example", "NAM" },
                 new object[] { lOrder.Currency, lOrder.Amount, lOrder.Title + " " + lOrder.FirstName + " " + lOrder.LastName, lOrder.Email, lOrder.Country });
             Assert.EndsWith("_*_CompanyRef=PG-PAY_*_p4=1250.50_*_p5=ZAR", lOrder.ReturnURL);
+
+            SdlDB.Execute("INSERT INTO TempBooking (BookID, VCSRefNum, Title, FirstName, LastName, Email, Country) VALUES (72, 'PG-COUPLE', 'Mr & Mrs', 'Zoë & Ben', 'Müller', 'zoe@guest.example', 'Namibia')");
+            Assert.NotEqual(string.Empty, VCSEpayAPI.DoPayGatePayment(1, 0, "PG-COUPLE", "https://www.bookings.example/", 80m, out lError));
+            lOrder = TestHost.Server.PayGate.Orders["PG-COUPLE"];
+            Assert.Equal("Mr & Mrs Zoë & Ben Müller", lOrder.Title + " " + lOrder.FirstName + " " + lOrder.LastName);
         }
 
         [Fact]
@@ -45,6 +50,10 @@ namespace WEB2API.Tests
             Assert.Equal("Invalid PayGate ID or password", lError);
             Assert.Equal(string.Empty, VCSEpayAPI.DoPayGatePayment(1, 0, "PG-NO-BOOKING", "https://www.bookings.example/", 10m, out lError));
             Assert.False(TestHost.Server.PayGate.Orders.ContainsKey("PG-NO-BOOKING"));
+
+            SdlDB.Execute("UPDATE Venue SET PayGateID = NULL, PayGatePassword = NULL WHERE VenueID = 1");
+            Assert.Equal(string.Empty, VCSEpayAPI.DoPayGatePayment(1, 0, "PG-STALE", "https://www.bookings.example/", 10m, out lError));
+            Assert.Equal("Property not authorised to use PayGate", lError);
         }
 
         [Fact]

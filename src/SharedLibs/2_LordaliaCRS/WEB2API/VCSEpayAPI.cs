@@ -7,6 +7,7 @@ using System.Text;
 using System.Web;
 using System.Xml;
 using System.Net;
+using System.Security;
 using SHDClasses;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -265,6 +266,7 @@ namespace WEB2API
             if (_PayGateID <= 0 || String.IsNullOrEmpty(heraldScript))
             {
                 pError = "Property not authorised to use PayGate";
+                return String.Empty;
             }
             List<int> _BookIDs = SdlTempBooking.GetBookIDs(pVcsRefNum);
             if (!SdlDB.ListIsNullOrEmpty(_BookIDs))
@@ -358,13 +360,13 @@ namespace WEB2API
             sb.Append(@"<WebPaymentRequest>");
             sb.Append(@"<Account>");
             sb.Append(@"<PayGateId>" + pPayGateID + @"</PayGateId>");
-            sb.Append(@"<Password>" + pPassword + @"</Password>");
+            sb.Append(@"<Password>" + SecurityElement.Escape(pPassword) + @"</Password>");
             sb.Append(@"</Account>");
             sb.Append(@"<Customer>");
-            sb.Append(@"<Title>" + pGuestTitle + "</Title>");
-            sb.Append(@"<FirstName>" + pGuestFirstName + "</FirstName>");
-            sb.Append(@"<LastName>" + pGuestLastName + "</LastName>");
-            sb.Append(@"<Email>" + pGuestEmail + "</Email>");
+            sb.Append(@"<Title>" + SecurityElement.Escape(pGuestTitle) + "</Title>");
+            sb.Append(@"<FirstName>" + SecurityElement.Escape(pGuestFirstName) + "</FirstName>");
+            sb.Append(@"<LastName>" + SecurityElement.Escape(pGuestLastName) + "</LastName>");
+            sb.Append(@"<Email>" + SecurityElement.Escape(pGuestEmail) + "</Email>");
             string _countryCode = SdlCountries.GetCountryAlpha3Code(-1, pGuestAddressCountry);
             sb.Append(@"<Nationality>" + _countryCode + "</Nationality>");
             sb.Append(@"<Address>");
@@ -372,8 +374,8 @@ namespace WEB2API
             sb.Append(@"</Address>");
             sb.Append(@"</Customer>");
             sb.Append(@"<Redirect>");
-            sb.Append(@"<NotifyUrl>" + _url + "</NotifyUrl>");
-            sb.Append(@"<ReturnUrl>" + _url + "</ReturnUrl>");
+            sb.Append(@"<NotifyUrl>" + SecurityElement.Escape(_url) + "</NotifyUrl>");
+            sb.Append(@"<ReturnUrl>" + SecurityElement.Escape(_url) + "</ReturnUrl>");
             sb.Append(@"</Redirect>");
             sb.Append(@"<Order>");
             sb.Append(@"<MerchantOrderId>" + pVcsRefNum + "</MerchantOrderId>");
@@ -382,10 +384,10 @@ namespace WEB2API
             sb.Append(@"<TransactionDate>" + DateTime.UtcNow.ToString(@"yyyy-MM-ddTHH:mm:ss") + "</TransactionDate>");
             sb.Append(@"<BillingDetails>");
             sb.Append(@"<Customer>");
-            sb.Append(@"<Title>" + pGuestTitle + "</Title>");
-            sb.Append(@"<FirstName>" + pGuestFirstName + "</FirstName>");
-            sb.Append(@"<LastName>" + pGuestLastName + "</LastName>");
-            sb.Append(@"<Email>" + pGuestEmail + "</Email>");
+            sb.Append(@"<Title>" + SecurityElement.Escape(pGuestTitle) + "</Title>");
+            sb.Append(@"<FirstName>" + SecurityElement.Escape(pGuestFirstName) + "</FirstName>");
+            sb.Append(@"<LastName>" + SecurityElement.Escape(pGuestLastName) + "</LastName>");
+            sb.Append(@"<Email>" + SecurityElement.Escape(pGuestEmail) + "</Email>");
             sb.Append(@"</Customer>");
             sb.Append(@"<Address>");
             sb.Append(@"<Country>" + _countryCode + "</Country>");
@@ -482,7 +484,7 @@ namespace WEB2API
             }
             XmlDocument xDoc = new XmlDocument();
             xDoc.XmlResolver = null;
-            xDoc.LoadXml(pXML.Replace("&", "&amp;"));
+            xDoc.LoadXml(System.Text.RegularExpressions.Regex.Replace(pXML, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;"));
             if (xDoc == null)
                 return null;
             return xDoc.GetElementsByTagName(pNode);
@@ -495,7 +497,7 @@ namespace WEB2API
             }
             XmlDocument xDoc = new XmlDocument();
             xDoc.XmlResolver = null;
-            xDoc.LoadXml(pXML.Replace("&", "&amp;"));
+            xDoc.LoadXml(System.Text.RegularExpressions.Regex.Replace(pXML, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;"));
             if (xDoc == null)
                 return null;
             XmlNode _node = xDoc.SelectSingleNode(pPath);
