@@ -29,6 +29,12 @@ namespace WEB2API.Tests
             NoteModel lRead = Functions.GetNote(lNoteID, 1, SdlDB.LogType.None).ToObject<NoteModel>();
             Assert.Equal(new object[] { lNoteID, "Guest arrives after midnight", 1001, new DateTime(2030, 3, 1) },
                 new object[] { lRead.NoteID, lRead.Description, lRead.ReservationID, lRead.DueDate });
+
+            Assert.True(Functions.AddNote(JObject.FromObject(new NoteModel { Description = "Correct the error in the invoice", ReservationID = 1001 }), 1, 7, SdlDB.LogType.None));
+            lNoteID = TestHost.Server.CrsApi.Notes.Values.Single(N => (string)N.Note["Description"] == "Correct the error in the invoice").NoteID;
+            Assert.Equal("Correct the error in the invoice", (string)Functions.GetNote(lNoteID, 1, SdlDB.LogType.None)["Description"]);
+            File.WriteAllText(mAPIConfig, "SERVER=" + TestHost.Server.BaseURL + "/crsapi/v0");
+            Assert.False(Functions.AddNote(lNote, 1, 7, SdlDB.LogType.None));
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace WEB2API
                 string jsonObject = WEB2API.ConvertJsonToString(pActivityLog);
                 string result = WEB2API.DoAPIWebRequest(new WEB2API.RequestStruct { VenueID = pVenueID, LogType = pLogType, URL = "/activitylog/AddActivity1?pVenueID=" + pVenueID.ToString(), Method = "POST", ContentType = "application/json", Data = jsonObject });
                 if (string.IsNullOrEmpty(result) || result.ToLower().Contains(@"could not connect to lordalia") || result.ToLower().Contains("error"))
-                    return true;
+                    return false;
                 else
                     return result.ToLower() == "true";
             }
@@ -52,7 +52,7 @@ namespace WEB2API
                 string jsonObject = Newtonsoft.Json.JsonConvert.SerializeObject(pNote);
                 string result = WEB2API.DoAPIWebRequest(new WEB2API.RequestStruct { VenueID = pVenueID, LogType = pLogType, URL = "/notes/SaveNote?pVenueID=" + pVenueID.ToString() + "&pActiveUserID=" + pActiveUserID.ToString(), Method = "POST", ContentType = "application/json", Data = jsonObject });
                 if (string.IsNullOrEmpty(result) || result.ToLower().Contains(@"could not connect to lordalia") || result.ToLower().Contains("error"))
-                    return true;
+                    return false;
                 else
                     return result.ToLower() == "true";
             }
@@ -68,7 +68,7 @@ namespace WEB2API
             try
             {
                 string result = WEB2API.DoAPIWebRequest(new WEB2API.RequestStruct { VenueID = pVenueID, LogType = pLogType, URL = "/notes/GetNote?pVenueID=" + pVenueID.ToString() + "&pNoteID=" + pNoteID.ToString(), Method = "GET", ContentType = "application/json" });
-                if (string.IsNullOrEmpty(result) || result.ToLower().Contains(@"could not connect to lordalia") || result.ToLower().Contains("error"))
+                if (string.IsNullOrEmpty(result) || result.ToLower().Contains(@"could not connect to lordalia") || (!result.StartsWith("{") && result.ToLower().Contains("error")))
                     return null;
                 else
                     return JObject.Parse(result);
