@@ -43,10 +43,14 @@ namespace SPMS2CRS
             return SdlDB.Load<string>("SELECT HotelCode FROM ChannelProperty WHERE ChannelPropertyID = @p0", pChannelPropertyID).FirstOrDefault();
         }
 
-        /// <summary>Fills the channel property from the venue's own details (table Venue, same column names).</summary>
+        /// <summary>Fills the channel property from the venue's own details (table Venue, same column names); its id, channel, hotel code and rates stay.</summary>
         public static void ConvertVenueToChannelProp(SdlVenue pVenue, ref ChannelProperty pChannelProperty)
         {
-            pChannelProperty = SdlDB.Load<ChannelProperty>("SELECT *, Name AS PropertyName, BookingComCAPIAuthorised AS CAPIAuthorised FROM Venue WHERE VenueID = @p0", pVenue.VenueID).FirstOrDefault() ?? pChannelProperty;
+            ChannelProperty lVenue = SdlDB.Load<ChannelProperty>("SELECT *, Name AS PropertyName, BookingComCAPIAuthorised AS CAPIAuthorised FROM Venue WHERE VenueID = @p0", pVenue.VenueID).FirstOrDefault();
+            if (lVenue != null)
+                foreach (var lField in typeof(ChannelProperty).GetFields())
+                    if (!new[] { "ChannelPropertyID", "ChannelID", "HotelCode", "Rates" }.Contains(lField.Name))
+                        lField.SetValue(pChannelProperty, lField.GetValue(lVenue));
         }
     }
 }

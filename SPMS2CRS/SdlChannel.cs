@@ -3,6 +3,6 @@ namespace SPMS2CRS
 {
     public class SdlChannel
     {
-        public enum Channels { Booking_Com = SdlDB.ChannelID.BookingCom, BookingCom_NEW = SdlDB.ChannelID.BookingCom }
+        public enum Channels { Booking_Com = (int)SdlDB.ChannelID.BookingCom, BookingCom_NEW = (int)SdlDB.ChannelID.BookingCom }
     }
 }
