@@ -372,7 +372,7 @@ namespace WEB2API
                         }
 
                         sb.Append("<Description>");
-                        sb.Append("<Text>" + type.BookingComName + "</Text>");
+                        sb.Append("<Text>" + System.Security.SecurityElement.Escape(type.BookingComName) + "</Text>");
 
                         if (type.ImagesLoaded != null && type.ImagesLoaded.Count > 0)
                         {
@@ -478,7 +478,9 @@ namespace WEB2API
                         {
                             return false;
                         }
+                        int pChannelPropertyID = mWebRoomTypes[0].ChannelPropertyID;
                         mWebRoomTypes = SdlRoomType.LoadAll(pVenue.VenueID, 84);
+                        mWebRoomTypes = mWebRoomTypes == null ? mWebRoomTypes : mWebRoomTypes.Where(W => W.ChannelPropertyID == pChannelPropertyID).ToArray();
                     }
                 }
                 else
@@ -752,7 +754,7 @@ namespace WEB2API
                         {
                             BookingComRooms pRoom = default(BookingComRooms);
                             pRoom.RoomCode = WEB2API.GetSingleNode(pNode, "@id");
-                            pRoom.RoomName = pNode.Value;
+                            pRoom.RoomName = pNode.InnerText;
                             pExistingRooms.Add(pRoom);
                         }
                     }

@@ -85,13 +85,13 @@ namespace WEB2API
                 List<BookingComRooms> lFndRoom = lExistingRooms.Where(room => room.RoomCode == roomInfo.RoomCode).ToList();
                 if (lFndRoom == null || lFndRoom.Count <= 0)
                     continue;
-                BookingComProduct lProduct = new BookingComProduct();
-                lProduct.RoomCode = lFndRoom[0].RoomCode;
                 var lRateInfo = lRate.Where(info => !string.IsNullOrEmpty(info.RateCode) && info.RateCode != "?" && roomInfo.ProductTypeID == info.ProductTypeID).ToList();
                 if (lRateInfo == null || lRateInfo.Count <= 0)
                     continue;
                 for (int i = 0; i < lRateInfo.Count; i++)
                 {
+                    BookingComProduct lProduct = new BookingComProduct();
+                    lProduct.RoomCode = lFndRoom[0].RoomCode;
                     List<SdlRoomType.PolicySetup> lPolicys = pDetails.RoomTypeRateSetup.Where(R => R.ProductTypeID == roomInfo.ProductTypeID && R.RateNameID == lRateInfo[i].RateNameID).ToList();
                     if (lPolicys == null || lPolicys.Count <= 0)
                         continue;
@@ -231,7 +231,7 @@ namespace WEB2API
                 return true;
             foreach (BookingComProduct product in pExistingProducts)
             {
-                if (product.RoomCode == pRoomCode && !string.IsNullOrEmpty(product.RateCode) && product.RateCode.Contains(pRateCode))
+                if (product.RoomCode == pRoomCode && !string.IsNullOrEmpty(product.RateCode) && product.RateCode == pRateCode)
                     return false;
             }
             return true;
@@ -245,7 +245,7 @@ namespace WEB2API
             {
                 string lVenueURL = System.Web.HttpContext.Current.Request.Url.AbsoluteUri;
                 StringBuilder sbRequest = new StringBuilder();
-                sbRequest.Append("<OTA_HotelProductNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" PrimaryLangID=\"en-US\" EchoToken=\"" + Guid.NewGuid() + "\" TimeStamp=\"" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\" Version=\"1.0\" Target=" + (lVenueURL.ToLower().Contains("crsdev") || lVenueURL.ToLower().Contains("crsdebug") || lVenueURL.ToLower().Contains("localhost:51513") ? "\"Test\"" : "\"Production\"") + " > ");
+                sbRequest.Append("<OTA_HotelProductNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" PrimaryLangID=\"en-US\" EchoToken=\"" + Guid.NewGuid() + "\" TimeStamp=\"" + DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\" Version=\"1.0\" Target=" + (lVenueURL.ToLower().Contains("crsdev") || lVenueURL.ToLower().Contains("crsdebug") || lVenueURL.ToLower().Contains("localhost:51513") ? "\"Test\"" : "\"Production\"") + " > ");
                 sbRequest.Append("<HotelProducts HotelCode=\"" + pHotelCode + "\">");
 
                 for (int i = 0; i < pProducts.Count; i++)
@@ -314,6 +314,8 @@ namespace WEB2API
             catch (Exception ex)
             {
                 SdlDB.APIWriteLog(pVenue.VenueID, ex, SdlDB.LogType.ERROR);
+                pMessage = "Error uploading Product info to Booking.com." + "\n";
+                pMessage += retrieveErrorMessage(ex.Message);
             }
             if (!string.IsNullOrEmpty(lResult))
                 return lResult.ToLower().Contains("success");
@@ -328,7 +330,7 @@ namespace WEB2API
             {
                 string lVenueURL = System.Web.HttpContext.Current.Request.Url.AbsoluteUri;
                 StringBuilder sbRequest = new StringBuilder();
-                sbRequest.Append("<OTA_HotelProductNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" PrimaryLangID=\"en-US\" EchoToken=\"" + Guid.NewGuid() + "\" TimeStamp=\"" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\" Version=\"1.0\" Target=" + (lVenueURL.ToLower().Contains("crsdev") || lVenueURL.ToLower().Contains("crsdebug") || lVenueURL.ToLower().Contains("localhost:51513") ? "\"Test\"" : "\"Production\"") + " > ");
+                sbRequest.Append("<OTA_HotelProductNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" PrimaryLangID=\"en-US\" EchoToken=\"" + Guid.NewGuid() + "\" TimeStamp=\"" + DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\" Version=\"1.0\" Target=" + (lVenueURL.ToLower().Contains("crsdev") || lVenueURL.ToLower().Contains("crsdebug") || lVenueURL.ToLower().Contains("localhost:51513") ? "\"Test\"" : "\"Production\"") + " > ");
                 sbRequest.Append("<HotelProducts HotelCode=\"" + pHotelCode + "\">");
                 sbRequest.Append("<HotelProduct ProductNotifType=\"Remove\">");
                 sbRequest.Append("<RoomTypes><RoomType RoomTypeCode=\"" + pProduct.RoomCode + "\"/></RoomTypes>");
@@ -353,6 +355,8 @@ namespace WEB2API
             catch (Exception ex)
             {
                 SdlDB.APIWriteLog(pVenue.VenueID, ex, SdlDB.LogType.ERROR);
+                pMessage = "Error uploading Product info to Booking.com." + "\n";
+                pMessage += retrieveErrorMessage(ex.Message);
             }
             if (!string.IsNullOrEmpty(lResult))
                 return lResult.ToLower().Contains("success");
