@@ -92,6 +92,13 @@ namespace WEB2API.Tests
             Assert.True(BookingCom.UploadPromotions(new List<BDCPromotion> { lPromotions[1] }, out lMessage), lMessage);
             Assert.Equal("0", (string)lWinter.Attribute("active"));
             Assert.Equal("1", (string)lLastMinute.Attribute("active"));
+
+            // Booking.com's list cannot be read: the deactivation is refused with its message, not reported done
+            SdlDB.Execute("UPDATE IntegratorAccount SET Password = 'wrong'");
+            lPromotions[0].IsActive = false;
+            Assert.False(BookingCom.UploadPromotions(new List<BDCPromotion> { lPromotions[0] }, out lMessage));
+            Assert.Equal("Error retrieving promotions from Booking.Com.\n\nAuthentication failed: wrong username or password", lMessage);
+            Assert.Equal("1", (string)lLastMinute.Attribute("active"));
         }
 
         [Fact]
@@ -285,6 +292,9 @@ namespace WEB2API.Tests
             Assert.False(Report("BK-COMING", BDCReportingAPI.BookingComReportType.CancelDueToInvalidCC));
             SdlDB.Execute("UPDATE Reservation SET BDCReportedCC = @p1 WHERE Row_ReservationID = @p0", lRow, DateTime.Now.AddHours(-25));
             Assert.True(Report("BK-COMING", BDCReportingAPI.BookingComReportType.CancelDueToInvalidCC));
+            // a card never reported invalid: no cancellation
+            UploadedVenue.Reservation("BK-UNREPORTED", DateTime.Today.AddDays(5), DateTime.Today.AddDays(7), DateTime.Today.AddDays(-10));
+            Assert.False(Report("BK-UNREPORTED", BDCReportingAPI.BookingComReportType.CancelDueToInvalidCC));
 
             Assert.Equal(new[] { "BK-COMING cc_is_invalid", "BK-COMING cancel_reservation_invalid_cc" }, Sent());
         }

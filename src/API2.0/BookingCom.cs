@@ -632,7 +632,14 @@ namespace WEB2API
                             {
                                 using (WebClient webClientObj = new WebClient())
                                 {
-                                    lBDCOpportunity.Image = webClientObj.DownloadData(lOpportunity["image"].ToString());
+                                    try
+                                    {
+                                        lBDCOpportunity.Image = webClientObj.DownloadData(lOpportunity["image"].ToString());
+                                    }
+                                    catch (WebException ex)
+                                    {
+                                        SPMS2CRS.SdlDB.WriteLog(ex, pVenueID, SPMS2CRS.SdlDB.LogType.Inventory);
+                                    }
                                 }
                             }
 

@@ -401,7 +401,11 @@ namespace WEB2API
                 }
                 return false;
             }
-            catch { return false; }
+            catch (Exception ex)
+            {
+                SPMS2CRS.SdlDB.APIWriteLog(pData == null ? -1 : pData.VenueID, ex, SPMS2CRS.SdlDB.LogType.Inserted);
+                return false;
+            }
         }
 
         /// <summary>
@@ -519,9 +523,9 @@ namespace WEB2API
         public static bool BookingComReportCancelDueToInvalidCC(SPMS2CRS.SdlReservation pRes, int pVenueID, int pProductTypeID)
         {
             DateTime MinCCreportTime = SPMS2CRS.SdlReservation.BDCReported(pRes.Row_ReservationID, true);
-            if ((DateTime.Now - MinCCreportTime).TotalHours < 2)
+            if (MinCCreportTime <= SqlDateTime.MinValue.Value || (DateTime.Now - MinCCreportTime).TotalHours < 2)
             {
-                // At least 2 hours since report
+                // Invalid card reported, at least 2 hours since report
                 return false;
             }
             if ((pRes.DateArrival.AddDays(1).Date - pRes.CreatedOn).TotalHours > 48)

@@ -197,10 +197,11 @@ namespace WEB2API
                 List<SdhRate.RateCodeInfo> dbRatecodes = SdhRate.getRateCodeInfos(pVenue.VenueID, SdlReservation.SyncType.BookingComCAPI);
 
                 //Update Database records based on response from Booking.Com
-                UpdateDBRates(pRates, ref dbRatecodes, existingRates, pChannelPropertyID, out pMessage);
+                if (!UpdateDBRates(pRates, ref dbRatecodes, existingRates, pChannelPropertyID, out pMessage))
+                    return false;
 
                 StringBuilder xmlStr = new StringBuilder();
-                xmlStr.Append("<OTA_HotelRatePlanNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" MessageContentCode=\"8\" Version=\"1.005\" TimeStamp=\"" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\" Target=" + (pURL.ToLower().Contains("crsdev") || pURL.ToLower().Contains("crsdebug") || pURL.ToLower().Contains("localhost:51513") ? "\"Test\"" : "\"Production\"") + ">");
+                xmlStr.Append("<OTA_HotelRatePlanNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" MessageContentCode=\"8\" Version=\"1.005\" TimeStamp=\"" + DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\" Target=" + (pURL.ToLower().Contains("crsdev") || pURL.ToLower().Contains("crsdebug") || pURL.ToLower().Contains("localhost:51513") ? "\"Test\"" : "\"Production\"") + ">");
                 xmlStr.Append("<RatePlans HotelCode=\"" + pHotelCode + "\">");
                 bool createRates = false;
                 List<RateCodeStruct> ratesToUpload = new List<RateCodeStruct>();
@@ -264,6 +265,7 @@ namespace WEB2API
                 SdlDB.APIWriteLog(pVenue.VenueID, e, SdlDB.LogType.SDLG_API_CAPI);
                 pMessage = "Error uploading rates to Booking.com.\n";
                 pMessage += retrieveErrorMessage(e.Message);
+                return false;
             }
             if (!String.IsNullOrEmpty(results))
                 return results.ToLower().Contains("success");
@@ -359,7 +361,7 @@ namespace WEB2API
                 String pURL = System.Web.HttpContext.Current.Request.Url.AbsoluteUri;
 
                 StringBuilder xmlStr = new StringBuilder();
-                xmlStr.Append("<OTA_HotelRatePlanNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" MessageContentCode=\"8\" Version=\"1.005\" TimeStamp=\"" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\" Target=" + (pURL.ToLower().Contains("crsdev") || pURL.ToLower().Contains("crsdebug") || pURL.ToLower().Contains("localhost:51513") ? "\"Test\"" : "\"Production\"") + ">");
+                xmlStr.Append("<OTA_HotelRatePlanNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" MessageContentCode=\"8\" Version=\"1.005\" TimeStamp=\"" + DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\" Target=" + (pURL.ToLower().Contains("crsdev") || pURL.ToLower().Contains("crsdebug") || pURL.ToLower().Contains("localhost:51513") ? "\"Test\"" : "\"Production\"") + ">");
                 xmlStr.Append("<RatePlans HotelCode=\"" + pHotelCode + "\">");
                 xmlStr.Append("<RatePlan RatePlanNotifType=\"Remove\" RatePlanCode=\"" + pRate.RateCode + "\">");
                 xmlStr.Append("<Description Name=\"" + System.Security.SecurityElement.Escape(pRate.RateName) + "\"/></RatePlan>");

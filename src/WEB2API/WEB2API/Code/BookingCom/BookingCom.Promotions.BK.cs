@@ -61,6 +61,11 @@ namespace WEB2API
 
                 //get promotions data from BDC
                 List<BDCPromotion> lBDCPromotions = getBDCPromotions(lVenue, lRooms, lRates, hotelCode, out pMessage);
+                if (lBDCPromotions == null && !string.IsNullOrEmpty(pMessage))
+                {
+                    pMessage = "Error retrieving promotions from Booking.Com.\n" + pMessage;
+                    return false;
+                }
 
 
                 for (int c = 0; c < pPromotions.Count; c++)
@@ -266,7 +271,7 @@ namespace WEB2API
                     List<SdhRate.RateCodeInfo> lRateInfos = SdhRate.getRateCodeInfos(pVenueID, sync: SdlReservation.SyncType.Future);
                     //Get Rooms
                     List<SdlRoomType.RoomInfo> lRooms = SdlRoomType.GetRoomInfos(SdlReservation.SyncType.Future, pVenueID, lChannelPropertyProductTypeIDs[d], true);
-                    if (SdlDB.ListIsNullOrEmpty(lRooms)) { return lPromotions; }
+                    if (SdlDB.ListIsNullOrEmpty(lRooms)) { continue; }
 
                     String lHotelCode = SdlDB.ListIsNullOrEmpty(lRooms) ? string.Empty : lRooms[0].HotelCode;
 
@@ -322,6 +327,7 @@ namespace WEB2API
                 if (string.IsNullOrEmpty(lResult) || lResult.Contains("<fault"))
                 {
                     pMessage += retrieveErrorMessage(lResult);
+                    if (string.IsNullOrEmpty(pMessage)) { pMessage = mContactSupport; }
                     return null;
                 }
 				
