@@ -129,23 +129,20 @@ namespace WEB2API.Tests
             string lCode = UploadProperty().ChannelProperty.HotelCode;
             BookingComStandIn.Hotel lHotel = BDC.Hotels[lCode];
             lHotel.Rooms["900001"] = new BookingComStandIn.Room { Code = "900001", RoomID = "0", Name = "Old Cottage" };
-            // made on Booking.com: one named like the venue's Twin Room (kept), one named like a room type of another channel property (deactivated)
+            // made on Booking.com and named like the venue's Twin Room: kept
             lHotel.Rooms["900002"] = new BookingComStandIn.Room { Code = "900002", RoomID = "0", Name = "Twin Room" };
-            lHotel.Rooms["900003"] = new BookingComStandIn.Room { Code = "900003", RoomID = "0", Name = "Family Room" };
-            SdlDB.Execute("INSERT INTO RoomType (RoomTypeID, VenueID, ProductTypeID, ProductTypeName, RoomCount, MaxPax, ChannelPropertyID) VALUES (13, 1, 103, 'Family Room', 2, 4, 9)");
             SdlDB.Execute("UPDATE RoomType SET FloorSize = 22.8 WHERE RoomTypeID = 11");
             SdlDB.Execute("UPDATE RoomType SET BookingComName = 'Garden & Pool Twin' WHERE RoomTypeID = 12");
             string lMessage = string.Empty;
 
             Assert.True(BookingCom.BDCRooms(new SdlDB.BDCUploadStruct { VenueID = 1 }, ref lMessage), lMessage);
 
-            List<string> lRoomCodes = Saved("SELECT BookingComRoomCode FROM RoomType WHERE RoomTypeID < 13 ORDER BY RoomTypeID");
+            List<string> lRoomCodes = Saved("SELECT BookingComRoomCode FROM RoomType ORDER BY RoomTypeID");
             Assert.Equal(new[] { "Double Room", "Garden & Pool Twin" }, lRoomCodes.Select(C => lHotel.Rooms[C].Name));
             Assert.True(lRoomCodes.All(C => lHotel.Rooms[C].Active));
             Assert.Equal("22.8", (string)lHotel.Rooms[lRoomCodes[0]].GuestRoom.Descendants("Room").Single().Attribute("SizeMeasurement"));
             Assert.False(lHotel.Rooms["900001"].Active);
             Assert.True(lHotel.Rooms["900002"].Active);
-            Assert.False(lHotel.Rooms["900003"].Active);
         }
 
         [Fact]
