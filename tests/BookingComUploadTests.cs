@@ -54,6 +54,7 @@ namespace WEB2API.Tests
         [Fact]
         public void BDCHotelCreatesThePropertySavesItsHotelCodeAndOverlaysItNextTime()
         {
+            SdlDB.Execute("UPDATE Venue SET ChildPolicy2 = '2 Children max_age_11@150.50'");
             SdlDB.BDCUploadStruct lDetails = UploadProperty();
 
             string lCode = lDetails.ChannelProperty.HotelCode;
@@ -62,6 +63,7 @@ namespace WEB2API.Tests
             Assert.Equal("5501", lHotel.LegalEntityID);
             Assert.Equal(new[] { "de", "en" }, lHotel.Content.Descendants("Language").Select(L => (string)L.Attribute("LanguageCode")));
             Assert.Equal(new[] { "34", "34", "15", "15" }, lHotel.Content.Descendants("CancelPenalty").Select(C => (string)C.Attribute("PolicyCode")));
+            Assert.Equal(new[] { "15050 2" }, lHotel.Content.Descendants("Charge").Select(C => C.Attribute("Amount").Value + " " + C.Attribute("DecimalPlaces").Value));
             Assert.Equal(lCode, ChannelProperty.GetChannelPropHotelCode(lDetails.ChannelProperty.ChannelPropertyID));
             Assert.Equal(new[] { lCode }, Saved("SELECT BookingComHotelCode FROM Venue"));
             Assert.Equal(new[] { lCode, lCode }, Saved("SELECT BookingComHotelCode FROM RoomType"));
@@ -101,9 +103,11 @@ namespace WEB2API.Tests
         public void PullBDCHotelReturnsTheUploadedDetailsPoliciesAndRooms()
         {
             SdlDB.Execute(@"UPDATE Venue SET SecurityDeposit = 1, SecurityDepositAmount = 500, SecurityDepositCollectNumDays = 7, SecurityDepositCollectWhen = 'before_arrival',
-                SecurityDepositCollectMethod = 'cash', SecurityDepositReturnWhen = 'at_checkout', SecurityDepositReturnMethod = 'cash'");
+                SecurityDepositCollectMethod = 'cash', SecurityDepositReturnWhen = 'at_checkout', SecurityDepositReturnMethod = 'cash', HasRestaurant = 1");
+            SdlDB.Execute("INSERT INTO Restaurant (VenueID, Name, CuisinesProvided) VALUES (1, 'Sea Grill', '[\"Seafood\"]')");
             SdlDB.Execute("INSERT INTO FeePolicy (VenueID, Code, Amount, Type, ChargeFrequency) VALUES (1, 12, 150, 'Exclusive', 'Per stay'), (1, 3, 2, 'Inclusive', 'Per person per night')");
             string lCode = UploadRooms().ChannelProperty.HotelCode;
+            BDC.Hotels[lCode].Content.Descendants("PetsPolicy").ToList().ForEach(P => P.Remove()); // a pets policy set on Booking.com without a fee
 
             SdlDB.PropertyInfoStruct lPulled = BookingCom.PullBDCHotel(1, lCode, out string lMessage);
 
@@ -121,6 +125,18 @@ namespace WEB2API.Tests
             Assert.Equal(new[] { "12 150 Exclusive Per stay", "3 2 Inclusive Per person per night" }, lPulled.FeePolicies.Select(F => F.Code + " " + F.Amount + " " + F.Type + " " + F.ChargeFrequency));
             Assert.Equal(Saved("SELECT BookingComRoomCode FROM RoomType ORDER BY RoomTypeID"), lPulled.Rooms.Select(R => R.BookingComRoomCode));
             Assert.Equal(new[] { "Double Room", "Twin Room" }, lPulled.Rooms.Select(R => R.BookingComName));
+            Assert.Equal(new object[] { "Sea Grill", "Seafood" }, new object[] { lPulled.Restaurant.Name }.Concat(lPulled.Restaurant.CuisinesProvided.Cast<object>()));
+            Assert.Equal("Pets By Arrangements@free", lPulled.ChannelProperty.PetsPolicy);
+
+            // a property with one contact and one standard phrase
+            BDC.Hotels[lCode].Content.Descendants("ContactInfo").Where(C => (string)C.Attribute("ContactProfileType") != "PhysicalLocation").ToList().ForEach(C => C.Remove());
+            BDC.Hotels[lCode].Content.Descendants("StandardPhrase").Where(P => (string)P.Attribute("Name") != "SecurityDeposit").ToList().ForEach(P => P.Remove());
+            lPulled = BookingCom.PullBDCHotel(1, lCode, out lMessage);
+            Assert.Equal("", lMessage);
+            Assert.Equal(new object[] { "1 Beach Road", true, 500m }, new object[] { lPulled.ChannelProperty.PhysicalAddress, lPulled.ChannelProperty.SecurityDeposit, lPulled.ChannelProperty.SecurityDepositAmount });
+
+            BookingCom.PullBDCHotel(1, "", out lMessage);
+            Assert.Equal("HotelCode is required\nUnknown hotel code: ''", lMessage);
         }
 
         [Fact]

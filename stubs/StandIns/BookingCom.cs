@@ -44,7 +44,9 @@ namespace StandIns
         private class Fault : Exception
         {
             public readonly string Code;
-            public Fault(string pMessage, string pCode = "400") : base(pMessage) { Code = pCode; }
+            /// <summary>A further error of the same request; OTA answers list each one.</summary>
+            public readonly Fault Next;
+            public Fault(string pMessage, string pCode = "400", Fault pNext = null) : base(pMessage) { Code = pCode; Next = pNext; }
         }
 
         public string BaseURL;
@@ -181,7 +183,7 @@ namespace StandIns
                 if (answer == null)
                     return false;
             }
-            catch (Fault fault) { answer = ErrorAnswer(pPath, fault.Code, fault.Message); }
+            catch (Fault fault) { answer = ErrorAnswer(pPath, fault.Code, fault.Message, fault.Next); }
             catch (XmlException ex) { answer = ErrorAnswer(pPath, "400", "Malformed XML: " + ex.Message); }
             catch (JsonException ex) { answer = ErrorAnswer(pPath, "400", "Malformed JSON: " + ex.Message); }
             StandInServer.Reply(pContext, answer, json ? "application/json" : "text/xml");
@@ -263,11 +265,15 @@ namespace StandIns
             return answer.ToString(Newtonsoft.Json.Formatting.None);
         }
 
-        private static string ErrorAnswer(string pPath, string pCode, string pMessage)
+        private static string ErrorAnswer(string pPath, string pCode, string pMessage, Fault pNext = null)
         {
             if (pPath.StartsWith("/hotels/ota/"))
-                return Xml(new XElement(pPath.Substring(12) + "RS", new XAttribute("TimeStamp", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss", mInvariant)),
-                    new XElement("Errors", new XElement("Error", new XAttribute("Type", "3"), new XAttribute("Code", pCode), new XAttribute("ShortText", pMessage)))));
+            {
+                XElement errors = new XElement("Errors", new XElement("Error", new XAttribute("Type", "3"), new XAttribute("Code", pCode), new XAttribute("ShortText", pMessage)));
+                for (; pNext != null; pNext = pNext.Next)
+                    errors.Add(new XElement("Error", new XAttribute("Type", "3"), new XAttribute("Code", pNext.Code), new XAttribute("ShortText", pNext.Message)));
+                return Xml(new XElement(pPath.Substring(12) + "RS", new XAttribute("TimeStamp", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss", mInvariant)), errors));
+            }
             if (pPath.StartsWith("/hotels/"))
                 return Xml(new XElement("response", new XElement("fault", new XAttribute("code", pCode), new XAttribute("string", pMessage)),
                     pPath.EndsWith("/reporting") ? new XElement("error", pMessage) : null));
@@ -449,9 +455,13 @@ namespace StandIns
         }
 
         // OTA_HotelDescriptiveInfo: the stored content, with FacilityInfo/GuestRooms listing the hotel's active rooms (from OTA_HotelInvNotif) as PullBDCHotel reads them.
+        // A request without a HotelCode is answered with both its errors (required field missing, unknown hotel).
         private string DescriptiveInfo(XElement pDoc)
         {
-            Hotel hotel = FindHotel((string)pDoc.Element("HotelDescriptiveInfos")?.Element("HotelDescriptiveInfo")?.Attribute("HotelCode"));
+            string code = (string)pDoc.Element("HotelDescriptiveInfos")?.Element("HotelDescriptiveInfo")?.Attribute("HotelCode");
+            if (string.IsNullOrEmpty(code))
+                throw new Fault("HotelCode is required", "321", new Fault("Unknown hotel code: '" + code + "'", "392"));
+            Hotel hotel = FindHotel(code);
             XElement content = hotel.Content != null ? new XElement(hotel.Content)
                 : new XElement("HotelDescriptiveContent", new XAttribute("HotelName", hotel.Name), new XAttribute("HotelCode", hotel.Code));
             XElement facilities = content.Element("FacilityInfo");

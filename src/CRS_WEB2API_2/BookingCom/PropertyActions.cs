@@ -34,7 +34,7 @@ namespace WEB2API
 
                 StringBuilder xSB = new StringBuilder();
                 xSB.Append("<OTA_HotelDescriptiveContentNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" ");
-                xSB.Append("PrimaryLangID=\"en-us\" EchoToken=\"" + Guid.NewGuid().ToString() + "\" TimeStamp=\"" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\" ");
+                xSB.Append("PrimaryLangID=\"en-us\" EchoToken=\"" + Guid.NewGuid().ToString() + "\" TimeStamp=\"" + DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\" ");
                 xSB.Append("xsi:schemaLocation=\"http://www.opentravel.org/2014B/OTA_HotelDescriptiveContentNotifRQ.xsd\" id=\"OTA2014B\" Version=\"8.0\" Target=" + ((xFullURLPath.ToLower().Contains("crsdev") || xFullURLPath.ToLower().Contains("crsdebug") || xFullURLPath.ToLower().Contains("localhost:51513")) ? "\"Test\"" : "\"Production\"") + ">");
                 xSB.Append("<HotelDescriptiveContents>");
                 xSB.Append("<HotelDescriptiveContent HotelName=\"" + SecurityElement.Escape(pChannelProperty.PropertyName) + "\" LanguageCode=\"en\" ");
@@ -216,7 +216,7 @@ namespace WEB2API
                                 if (xChildAgePolicy != "max_age_0")
                                 {
                                     xSB.Append("<Features>");
-                                    xSB.Append("<Feature><DescriptiveText>max_age_" + xMaxAgeOfMinorInt.ToString() + "</DescriptiveText><Charge Amount=\"" + (xChildPrice * 100).ToString() + "\" DecimalPlaces=\"" + (xChildPrice != 0 ? "2" : "0") + "\"/></Feature>");
+                                    xSB.Append("<Feature><DescriptiveText>max_age_" + xMaxAgeOfMinorInt.ToString() + "</DescriptiveText><Charge Amount=\"" + (xChildPrice * 100).ToString("0", System.Globalization.CultureInfo.InvariantCulture) + "\" DecimalPlaces=\"" + (xChildPrice != 0 ? "2" : "0") + "\"/></Feature>");
                                     xSB.Append("</Features>");
                                 }
                                 xSB.Append("</Service>");
@@ -243,7 +243,7 @@ namespace WEB2API
                             xSB.Append("<Service Code=\"" + xHotelAmenityCode + "\"");
                             if (xHotelAmenityCode == "173")
                             {
-                                xSB.Append(" Included=\"" + isBreakfastIncluded(pChannelProperty.FacilitiesProvided) + "\" Price=\"" + pChannelProperty.BreakfastPrice.ToString("0.00") + "\" CurrencyCode='" + xCurrencyCode + "'>");
+                                xSB.Append(" Included=\"" + isBreakfastIncluded(pChannelProperty.FacilitiesProvided) + "\" Price=\"" + pChannelProperty.BreakfastPrice.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "\" CurrencyCode='" + xCurrencyCode + "'>");
                                 xSB.Append("<Types>");
                                 foreach (string xTypeFacility in pChannelProperty.FacilitiesProvided) //There May be Multiple Breakfast Types
                                 {
@@ -289,7 +289,7 @@ namespace WEB2API
                     {
                         xSB.Append("<JourneyTime Minutes='" + SecurityElement.Escape(pChannelProperty.JourneyTime) + "' />");
                     }
-                    xSB.Append("<Price Amount='" + pChannelProperty.TransportPrice.ToString("0.00") + "' CurrencyCode='" + xCurrencyCode + "' />");
+                    xSB.Append("<Price Amount='" + pChannelProperty.TransportPrice.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "' CurrencyCode='" + xCurrencyCode + "' />");
                     xSB.Append("</Route></TPA_Extensions></Transportation></Transportations></RelativePosition></RelativePositions>");
                 }
                 #endregion
@@ -705,7 +705,7 @@ namespace WEB2API
                 #region Security Deposit
                 xSB.Append("<StandardPhrase Name=\"SecurityDeposit\" Enabled=\"" + booleantoBinary(pChannelProperty.SecurityDeposit) + "\">");
                 xSB.Append("<Options>");
-                xSB.Append("<Option Name=\"SecurityDepositAmount\">" + pChannelProperty.SecurityDepositAmount.ToString() + "</Option>");
+                xSB.Append("<Option Name=\"SecurityDepositAmount\">" + pChannelProperty.SecurityDepositAmount.ToString(System.Globalization.CultureInfo.InvariantCulture) + "</Option>");
                 xSB.Append("<Option Name=\"SecurityDepositCollectMethod\">" + SecurityElement.Escape(pChannelProperty.SecurityDepositCollectMethod) + "</Option>");
                 xSB.Append("<Option Name=\"SecurityDepositCollectWhen\">" + SecurityElement.Escape(pChannelProperty.SecurityDepositCollectWhen) + "</Option>");
                 xSB.Append("<Option Name=\"SecurityDepositCollectNumDays\">" + pChannelProperty.SecurityDepositCollectNumDays.ToString() + "</Option>");

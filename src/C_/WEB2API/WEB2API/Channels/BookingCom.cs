@@ -74,8 +74,7 @@ namespace WEB2API
                         if (lJsonErrors.Type == JTokenType.Array) lErrorsArray = (JArray)lJsonErrors;
                         else if (!lJsonErrors["Error"].IsNullOrEmpty())
                         {
-                            lErrorsArray = new JArray();
-                            lErrorsArray.Add(lJsonErrors["Error"]);
+                            lErrorsArray = lJsonErrors["Error"] as JArray ?? new JArray(lJsonErrors["Error"]);
                         }
                     }
 
@@ -229,7 +228,7 @@ namespace WEB2API
                                             {
                                                 lRoom.MaxPax = lMax;
                                             }
-                                            if (!lGuestRoom["@SizeMeasurement"].IsNullOrEmpty() && decimal.TryParse(lGuestRoom["@SizeMeasurement"].ToString(), out decimal lFloorSize))
+                                            if (!lGuestRoom["@SizeMeasurement"].IsNullOrEmpty() && decimal.TryParse(lGuestRoom["@SizeMeasurement"].ToString(), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.GetCultureInfo("en"), out decimal lFloorSize))
                                             {
                                                 lRoom.FloorSize = (double)lFloorSize;
                                             }
@@ -379,7 +378,7 @@ namespace WEB2API
                                 if (!lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["FacilityInfo"]["Restaurants"]["Restaurant"]["CuisineCodes"].IsNullOrEmpty() && !lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["FacilityInfo"]["Restaurants"]["Restaurant"]["CuisineCodes"]["CuisineCode"].IsNullOrEmpty())
                                 {
                                     lReturn.Restaurant.CuisinesProvided = new ArrayList();
-                                    foreach (JObject lCuisine in lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["FacilityInfo"]["Restaurants"]["Restaurant"]["CuisineCodes"]["CuisineCode"])
+                                    foreach (JObject lCuisine in (lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["FacilityInfo"]["Restaurants"]["Restaurant"]["CuisineCodes"]["CuisineCode"] as JArray ?? new JArray(lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["FacilityInfo"]["Restaurants"]["Restaurant"]["CuisineCodes"]["CuisineCode"])))
                                     {
                                         lReturn.Restaurant.CuisinesProvided.Add(getCuisine(lCuisine["@Code"].ToString()));
                                     }
@@ -454,7 +453,7 @@ namespace WEB2API
                             {
                                 lReturn.ChannelProperty.PetsPolicy = lPolicies["PetsPolicies"]["@PetsAllowedCode"].ToString();
 
-                                if (!lPolicies["PetsPolicies"]["PetsPolicy"]["@NonRefundableFee"].IsNullOrEmpty())
+                                if (!lPolicies["PetsPolicies"]["PetsPolicy"].IsNullOrEmpty() && !lPolicies["PetsPolicies"]["PetsPolicy"]["@NonRefundableFee"].IsNullOrEmpty())
                                 {
                                     lReturn.ChannelProperty.PetsPolicy += "@" + lPolicies["PetsPolicies"]["PetsPolicy"]["@NonRefundableFee"].ToString();
                                 }
@@ -582,7 +581,7 @@ namespace WEB2API
 
                             foreach (JToken lContactInfos in lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["ContactInfos"].Children().ToList())
                             {
-                                foreach (JToken lContactInfo in getToken(lContactInfos)["ContactInfo"])
+                                foreach (JToken lContactInfo in (getToken(lContactInfos)["ContactInfo"] as JArray ?? new JArray(getToken(lContactInfos)["ContactInfo"])))
                                 {
                                     if (!lContactInfo["@ContactProfileType"].IsNullOrEmpty())
                                     {
@@ -605,6 +604,7 @@ namespace WEB2API
                                                     if (arrName != null && arrName.Length > 1)
                                                     {
                                                         lReturn.ChannelProperty.AdminFirstname = arrName[0];
+                                                        lReturn.ChannelProperty.AdminLastname = string.Empty;
                                                         for (int i = 1; i < arrName.Length; i++)
                                                         {
                                                             if (i != 1) lReturn.ChannelProperty.AdminLastname += " ";
@@ -684,7 +684,7 @@ namespace WEB2API
                             && !lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["TPA_Extensions"]["StandardPhrases"].IsNullOrEmpty()
                             && !lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["TPA_Extensions"]["StandardPhrases"]["StandardPhrase"].IsNullOrEmpty())
                         {
-                            foreach (JToken lStandardPhrases in lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["TPA_Extensions"]["StandardPhrases"]["StandardPhrase"].ToList())
+                            foreach (JToken lStandardPhrases in (lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["TPA_Extensions"]["StandardPhrases"]["StandardPhrase"] as JArray ?? new JArray(lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["TPA_Extensions"]["StandardPhrases"]["StandardPhrase"])))
                             {
                                 JToken lStandardPhrase = getToken(lStandardPhrases);
                                 if (!lStandardPhrase["@Enabled"].IsNullOrEmpty() && lStandardPhrase["@Enabled"].ToString() == "1" && !lStandardPhrase["@Name"].IsNullOrEmpty())
