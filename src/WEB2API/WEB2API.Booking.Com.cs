@@ -48,7 +48,7 @@ namespace WEB2API
             {
                 #region Booking Com Setup
                 StringBuilder Request = new StringBuilder();
-                Request.Append("<OTA_HotelSummaryNotifRQ Version=\"1.005\" TimeStamp=\"" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\"" + " xmlns=\"http://www.opentravel.org/OTA/2003/05\" HotelCode=\"" + HotelCode + "\">");
+                Request.Append("<OTA_HotelSummaryNotifRQ Version=\"1.005\" TimeStamp=\"" + DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\"" + " xmlns=\"http://www.opentravel.org/OTA/2003/05\" HotelCode=\"" + HotelCode + "\">");
                 Request.Append("<HotelSummaryMessages><HotelSummaryMessage StatusType = \"" + pType + "\"/></HotelSummaryMessages>"); 
                 Request.Append("</OTA_HotelSummaryNotifRQ>");
                 #endregion
@@ -103,7 +103,7 @@ namespace WEB2API
             {
                 #region Booking Com Setup
                 StringBuilder Request = new StringBuilder();
-                Request.Append("<OTA_HotelSummaryNotifRQ Version=\"1.005\" TimeStamp=\"" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\"" + " xmlns=\"http://www.opentravel.org/OTA/2003/05\" HotelCode=\"" + Prop.HotelCode + "\">");
+                Request.Append("<OTA_HotelSummaryNotifRQ Version=\"1.005\" TimeStamp=\"" + DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") + "\"" + " xmlns=\"http://www.opentravel.org/OTA/2003/05\" HotelCode=\"" + Prop.HotelCode + "\">");
                 Request.Append("<HotelSummaryMessages><HotelSummaryMessage StatusType = \"" + pType + "\"/></HotelSummaryMessages>");
                 Request.Append("</OTA_HotelSummaryNotifRQ>");
                 #endregion
