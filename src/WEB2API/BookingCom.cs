@@ -918,7 +918,7 @@ namespace WEB2API
                 case "173":
                     return "Breakfast";
                 case "5000":
-                    return "Breakfast Breakfast in the room";
+                    return "Breakfast in the room";
                 case "1":
                     return "24 Hour Reception";
                 case "116":
@@ -1213,7 +1213,7 @@ namespace WEB2API
             if (pLanguagesSpoken.ToLower().Contains("greek")) { languageCodes.Add("el"); }
             if (pLanguagesSpoken.ToLower().Contains("english"))
             {
-                if (pLanguagesSpoken.ToLower().Contains("american")) { languageCodes.Add("xu"); } else { languageCodes.Add("en"); }
+                if (pLanguagesSpoken.ToLower().Contains("english (american)")) { languageCodes.Add("xu"); } else { languageCodes.Add("en"); }
             }
             if (pLanguagesSpoken.ToLower().Contains("spanish"))
             {

@@ -116,12 +116,12 @@ namespace WEB2API
                     pMessage += "Venue Admin Tell not valid, Country code required";
                 }
 
-                if (string.IsNullOrEmpty(pVenue.Latitude.ToString("0.0000")))
+                if (pVenue.Latitude == 0)
                 {
                     if (!string.IsNullOrEmpty(pMessage)) pMessage += "\n";
                     pMessage += "Venue Latitude not Specified";
                 }
-                if (string.IsNullOrEmpty(pVenue.Longitude.ToString("0.0000")))
+                if (pVenue.Longitude == 0)
                 {
                     if (!string.IsNullOrEmpty(pMessage)) pMessage += "\n";
                     pMessage += "Venue Longitude not Specified";
