@@ -209,7 +209,7 @@ namespace WEB2API
 
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.LoadXml(Regex.Replace(pXML, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;"));
+            doc.LoadXml(mBareAmpersand.Replace(pXML, "&amp;"));
 
             if (doc == null)
                 return null;
@@ -394,6 +394,9 @@ namespace WEB2API
             return Regex.Replace(pData, "<password>.*?</password>", "<password>****</password>", RegexOptions.Singleline);
         }
 
+        /// <summary>An ampersand that begins no entity: escaped before a response is parsed, so its entities are read once.</summary>
+        internal static readonly Regex mBareAmpersand = new Regex("&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)");
+
         internal static JObject ConvertXMLToJson(string pXML)
         {
             JObject retVal = null;
@@ -401,7 +404,7 @@ namespace WEB2API
             {
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
-                doc.LoadXml(Regex.Replace(pXML, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;"));
+                doc.LoadXml(mBareAmpersand.Replace(pXML, "&amp;"));
 
                 // Return a JSON Object
                 retVal = JObject.Parse(JsonConvert.SerializeXmlNode(doc));

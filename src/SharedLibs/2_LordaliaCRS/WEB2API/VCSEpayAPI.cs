@@ -484,7 +484,7 @@ namespace WEB2API
             }
             XmlDocument xDoc = new XmlDocument();
             xDoc.XmlResolver = null;
-            xDoc.LoadXml(System.Text.RegularExpressions.Regex.Replace(pXML, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;"));
+            xDoc.LoadXml(WEB2API.mBareAmpersand.Replace(pXML, "&amp;"));
             if (xDoc == null)
                 return null;
             return xDoc.GetElementsByTagName(pNode);
@@ -497,7 +497,7 @@ namespace WEB2API
             }
             XmlDocument xDoc = new XmlDocument();
             xDoc.XmlResolver = null;
-            xDoc.LoadXml(System.Text.RegularExpressions.Regex.Replace(pXML, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;"));
+            xDoc.LoadXml(WEB2API.mBareAmpersand.Replace(pXML, "&amp;"));
             if (xDoc == null)
                 return null;
             XmlNode _node = xDoc.SelectSingleNode(pPath);
