@@ -26,6 +26,12 @@ namespace WEB2API
             return lArray;
         }
 
+        /// <summary>A lone element (converted to an object) or several (an array), as a list.</summary>
+        static Newtonsoft.Json.Linq.JArray getList(Newtonsoft.Json.Linq.JToken pToken)
+        {
+            return pToken as Newtonsoft.Json.Linq.JArray ?? new Newtonsoft.Json.Linq.JArray(pToken);
+        }
+
         static Newtonsoft.Json.Linq.JToken getToken(Newtonsoft.Json.Linq.JToken pToken)
         {
             switch (pToken.Type)

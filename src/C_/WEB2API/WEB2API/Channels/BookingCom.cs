@@ -74,7 +74,7 @@ namespace WEB2API
                         if (lJsonErrors.Type == JTokenType.Array) lErrorsArray = (JArray)lJsonErrors;
                         else if (!lJsonErrors["Error"].IsNullOrEmpty())
                         {
-                            lErrorsArray = lJsonErrors["Error"] as JArray ?? new JArray(lJsonErrors["Error"]);
+                            lErrorsArray = getList(lJsonErrors["Error"]);
                         }
                     }
 
@@ -378,7 +378,7 @@ namespace WEB2API
                                 if (!lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["FacilityInfo"]["Restaurants"]["Restaurant"]["CuisineCodes"].IsNullOrEmpty() && !lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["FacilityInfo"]["Restaurants"]["Restaurant"]["CuisineCodes"]["CuisineCode"].IsNullOrEmpty())
                                 {
                                     lReturn.Restaurant.CuisinesProvided = new ArrayList();
-                                    foreach (JObject lCuisine in (lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["FacilityInfo"]["Restaurants"]["Restaurant"]["CuisineCodes"]["CuisineCode"] as JArray ?? new JArray(lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["FacilityInfo"]["Restaurants"]["Restaurant"]["CuisineCodes"]["CuisineCode"])))
+                                    foreach (JObject lCuisine in getList(lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["FacilityInfo"]["Restaurants"]["Restaurant"]["CuisineCodes"]["CuisineCode"]))
                                     {
                                         lReturn.Restaurant.CuisinesProvided.Add(getCuisine(lCuisine["@Code"].ToString()));
                                     }
@@ -486,7 +486,7 @@ namespace WEB2API
                             if (!lPolicies["FeePolicies"].IsNullOrEmpty()
                                 && !lPolicies["FeePolicies"]["FeePolicy"].IsNullOrEmpty())
                             {
-                                foreach (JToken lFeePolicy in (lPolicies["FeePolicies"]["FeePolicy"] as JArray ?? new JArray(lPolicies["FeePolicies"]["FeePolicy"])))
+                                foreach (JToken lFeePolicy in getList(lPolicies["FeePolicies"]["FeePolicy"]))
                                 {
                                     JToken lFeePolicyItem = getToken(lFeePolicy);
 
@@ -581,7 +581,7 @@ namespace WEB2API
 
                             foreach (JToken lContactInfos in lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["ContactInfos"].Children().ToList())
                             {
-                                foreach (JToken lContactInfo in (getToken(lContactInfos)["ContactInfo"] as JArray ?? new JArray(getToken(lContactInfos)["ContactInfo"])))
+                                foreach (JToken lContactInfo in getList(getToken(lContactInfos)["ContactInfo"]))
                                 {
                                     if (!lContactInfo["@ContactProfileType"].IsNullOrEmpty())
                                     {
@@ -684,7 +684,7 @@ namespace WEB2API
                             && !lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["TPA_Extensions"]["StandardPhrases"].IsNullOrEmpty()
                             && !lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["TPA_Extensions"]["StandardPhrases"]["StandardPhrase"].IsNullOrEmpty())
                         {
-                            foreach (JToken lStandardPhrases in (lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["TPA_Extensions"]["StandardPhrases"]["StandardPhrase"] as JArray ?? new JArray(lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["TPA_Extensions"]["StandardPhrases"]["StandardPhrase"])))
+                            foreach (JToken lStandardPhrases in getList(lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["TPA_Extensions"]["StandardPhrases"]["StandardPhrase"]))
                             {
                                 JToken lStandardPhrase = getToken(lStandardPhrases);
                                 if (!lStandardPhrase["@Enabled"].IsNullOrEmpty() && lStandardPhrase["@Enabled"].ToString() == "1" && !lStandardPhrase["@Name"].IsNullOrEmpty())
