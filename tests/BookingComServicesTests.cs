@@ -109,7 +109,7 @@ namespace WEB2API.Tests
             // made on Booking.com: the promotion already saved, one renamed in the database's Winter's place, and a new one
             mHotel.Promotions["9001"] = XElement.Parse("<promotion id='9001' name='Last minute' type='last_minute' active='1'><last_minute unit='days' value='2'/></promotion>");
             mHotel.Promotions["9002"] = XElement.Parse("<promotion id='9002' name='Winter' type='basic' active='1'><discount value='5.00'/></promotion>");
-            mHotel.Promotions["9003"] = XElement.Parse(@"<promotion id='9003' name='Extranet deal' type='basic' active='1' target_channel='public' no_cc_required='1'>
+            mHotel.Promotions["9003"] = XElement.Parse(@"<promotion id='9003' name='Extranet deal' type='basic' active='1' target_channel='public' no_cc_promotion='1'>
                 <book_date start='2030-01-01' end='2030-01-31'/><stay_date start='2030-02-01' end='2030-02-28'/>
                 <rooms><room id='R-101'/></rooms><parent_rates><parent_rate id='P-22'/></parent_rates><discount value='15.00'/></promotion>");
 
@@ -118,7 +118,7 @@ namespace WEB2API.Tests
             Assert.Equal(new[] { "Extranet deal/9003", "Last minute/9001", "Winter/9002" }, lAll.Select(P => P.Name + "/" + P.BDCPromoNumber).OrderBy(N => N));
             BDCPromotion lDeal = lAll.Single(P => P.Name == "Extranet deal");
             Assert.Equal(15m, lDeal.Discount);
-            Assert.False(lDeal.RequireCC);      // no_cc_required: Booking.com takes it without a card
+            Assert.False(lDeal.RequireCC);      // no_cc_promotion: Booking.com takes it without a card
             Assert.Equal(new[] { 101 }, lDeal.Rooms);
             Assert.Equal(new[] { 22 }, lDeal.Rates);
             Assert.Equal(new DateTime(2030, 2, 28), lDeal.StayTo);

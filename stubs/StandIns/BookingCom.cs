@@ -528,7 +528,6 @@ namespace StandIns
             id = id ?? NewCode();
             promotion.SetAttributeValue("id", id);
             promotion.SetAttributeValue("active", "1");
-            promotion.SetAttributeValue("no_cc_required", (string)promotion.Attribute("no_cc_promotion") ?? "0");
             hotel.Promotions[id] = promotion;
             return Xml(new XElement("ok", new XElement("id", id)));
         }

@@ -458,7 +458,7 @@ namespace WEB2API
 										}
 									}
 								}
-								lPromotion.RequireCC = !binaryToBool(WEB2API.GetSingleNode(lNodeList[cNodes], "@no_cc_required"));
+								lPromotion.RequireCC = !binaryToBool(WEB2API.GetSingleNode(lNodeList[cNodes], "@no_cc_promotion"));
 								lPromotion.Rooms = new List<int>();
                                 XmlNodeList lRadesNodeList = WEB2API.GetNodes(lNodeList[cNodes].OuterXml, "room");
                                 if (lRadesNodeList != null && lRadesNodeList.Count > 0)
