@@ -480,7 +480,7 @@ namespace WEB2API
                         }
                         int pChannelPropertyID = mWebRoomTypes[0].ChannelPropertyID;
                         mWebRoomTypes = SdlRoomType.LoadAll(pVenue.VenueID, 84);
-                        mWebRoomTypes = mWebRoomTypes == null ? mWebRoomTypes : mWebRoomTypes.Where(W => W.ChannelPropertyID == pChannelPropertyID).ToArray();
+                        mWebRoomTypes = mWebRoomTypes?.Where(W => W.ChannelPropertyID == pChannelPropertyID).ToArray();
                     }
                 }
                 else
