@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GarletorRoomType = SPMS2CRS.SdlRoomType;
-using GarletorDB = SPMS2CRS.SdlDB;
 using SPMS2CRS;
 
 namespace WEB2API
@@ -47,7 +45,7 @@ namespace WEB2API
             }
         }
 
-        static bool CheckMinREQD(ChannelProperty pVenue, List<GarletorRoomType.PolicySetup> pBDCCancelPolicies, out string pMessage)
+        static bool CheckMinREQD(ChannelProperty pVenue, List<SdlRoomType.PolicySetup> pBDCCancelPolicies, out string pMessage)
         {
             pMessage = string.Empty;
 
@@ -194,7 +192,7 @@ namespace WEB2API
 
                 if (mWebRoomTypes != null && mWebRoomTypes.Length > 0)
                 {
-                    foreach (GarletorRoomType lRT in mWebRoomTypes)
+                    foreach (SdlRoomType lRT in mWebRoomTypes)
                     {
                         if ((lRT.Facilities.Any(f => f.BookingComFacilityID == 59 || f.BookingComFacilityID == 61) == false) && kichenetteEnforced(pVenue.VenueType))
                         {
@@ -213,7 +211,7 @@ namespace WEB2API
             {
                 pMessage = "Error Uploading Venue Details to Booking.com.\n";
                 pMessage += retrieveErrorMessage(ex.Message);
-                GarletorDB.APIWriteLog(pVenue.VenueID, ex, GarletorDB.LogType.FreeSell);
+                SdlDB.APIWriteLog(pVenue.VenueID, ex, SdlDB.LogType.FreeSell);
             }
 
             return (string.IsNullOrEmpty(pMessage));
