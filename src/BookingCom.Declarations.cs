@@ -59,9 +59,9 @@ namespace WEB2API
                                 data.Append("<checkout>" + pNewDateDepart.ToString("yyyy-MM-dd") + "</checkout>");
                                 data.Append("<price>" + pNewTotal.ToString("0.00") + "</price>");
                                 data.Append("</stay_change>");
-                                string invData = "<request>" + WEB2API.getAuthentication(new SdlVenue(), 84, false, rooms[0].HotelCode) + data.ToString() + "</request>";
+                                string invData = "<request>" + WEB2API.getAuthentication(new SdlVenue(), (int)SdlDB.ChannelID.BookingCom, false, rooms[0].HotelCode) + data.ToString() + "</request>";
                                 SdlVenues.APIVenue pVenueInfo = SdlVenues.getAPIVenue(res.VenueID);
-                                result = WEB2API.doWebRequest(new WEB2API.RequestStruct { VenueID = res.VenueID, ChannelID = 84, Venue = pVenueInfo, HotelCode = rooms[0].HotelCode, LogType = SdlDB.LogType.BookingCom, Method = "POST", Data = invData, ContentType = "application/x-www-form-urlencoded", URL = mReportingURL });
+                                result = WEB2API.doWebRequest(new WEB2API.RequestStruct { VenueID = res.VenueID, ChannelID = (int)SdlDB.ChannelID.BookingCom, Venue = pVenueInfo, HotelCode = rooms[0].HotelCode, LogType = SdlDB.LogType.BookingCom, Method = "POST", Data = invData, ContentType = "application/x-www-form-urlencoded", URL = mReportingURL });
 
                                 if (!string.IsNullOrEmpty(result) && result.Contains("<error>"))
                                     throw new Exception("LO(" + res.VenueID.ToString() + ") - " + result + " Data = " + data.ToString());

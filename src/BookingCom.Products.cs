@@ -176,7 +176,7 @@ namespace WEB2API
             pExistingProducts = new List<BookingComProduct>();
             try
             {
-                lResult = WEB2API.doWebRequest(pVenue, pHotelCode, string.Empty, 84, mGetProductURL, false);
+                lResult = WEB2API.doWebRequest(pVenue, pHotelCode, string.Empty, (int)SdlDB.ChannelID.BookingCom, mGetProductURL, false);
                 if (!string.IsNullOrEmpty(lResult))
                 {
                     if (lResult.ToLower().Contains("fault") && !lResult.ToLower().Contains("default") || lResult.ToLower().Contains("error"))
@@ -299,7 +299,7 @@ namespace WEB2API
                 }
                 sbRequest.Append("</HotelProducts></OTA_HotelProductNotifRQ>");
 
-                lResult = WEB2API.doWebRequest(pVenue, pHotelCode, sbRequest.ToString(), 84, mProductURL, true);
+                lResult = WEB2API.doWebRequest(pVenue, pHotelCode, sbRequest.ToString(), (int)SdlDB.ChannelID.BookingCom, mProductURL, true);
                 if (string.IsNullOrEmpty(lResult) || !lResult.ToLower().Contains("success"))
                 {
                     string lError = retrieveErrorMessage(lResult);
@@ -340,7 +340,7 @@ namespace WEB2API
                 sbRequest.Append("</HotelProduct>");
                 sbRequest.Append("</HotelProducts></OTA_HotelProductNotifRQ>");
 
-                lResult = WEB2API.doWebRequest(pVenue, pHotelCode, sbRequest.ToString(), 84, mProductURL, true);
+                lResult = WEB2API.doWebRequest(pVenue, pHotelCode, sbRequest.ToString(), (int)SdlDB.ChannelID.BookingCom, mProductURL, true);
                 if (string.IsNullOrEmpty(lResult) || !lResult.ToLower().Contains("success"))
                 {
                     string lError = retrieveErrorMessage(lResult);

@@ -91,7 +91,7 @@ namespace WEB2API
 								{
                                     List<ExtraHeader> lExtraHeaders = new List<ExtraHeader>
                                     {
-                                        new ExtraHeader("Authorization", "Basic " + WEB2API.getAuthentication(new SdlVenue(), 84, true, hotelCode)),
+                                        new ExtraHeader("Authorization", "Basic " + WEB2API.getAuthentication(new SdlVenue(), (int)SdlDB.ChannelID.BookingCom, true, hotelCode)),
                                     };
 
 
@@ -100,7 +100,7 @@ namespace WEB2API
 										Venue = lVenue,
 										HotelCode = hotelCode,
 										Data= string.Empty,
-										ChannelID = 84,
+										ChannelID = (int)SdlDB.ChannelID.BookingCom,
 										VenueID = lVenue.VenueID,
 										URL = mPromotionsURL + "?id=" + pPromotions[c].BDCPromoNumber + "&hotel_id=" + hotelCode,
 										ExtraHeaders = lExtraHeaders,
@@ -223,7 +223,7 @@ namespace WEB2API
 						lXML.Append("<discount value=\"" + pPromotions[c].Discount.ToString("0.00") + "\" />");
 						lXML.Append("</promotion>");
 
-						string lErr = WEB2API.doWebRequest(lVenue, hotelCode, lXML.ToString(), 84, mPromotionsURL);
+						string lErr = WEB2API.doWebRequest(lVenue, hotelCode, lXML.ToString(), (int)SdlDB.ChannelID.BookingCom, mPromotionsURL);
 
 						if (string.IsNullOrEmpty(lErr) || !lErr.ToLower().Contains("<id>"))
 						{
@@ -322,7 +322,7 @@ namespace WEB2API
             {
                 StringBuilder lXMLBuilder = new StringBuilder();
                 
-                string lResult = WEB2API.doWebRequest(pVenue, pHotelCode, string.Empty, 84, mGetPromotionsURL);
+                string lResult = WEB2API.doWebRequest(pVenue, pHotelCode, string.Empty, (int)SdlDB.ChannelID.BookingCom, mGetPromotionsURL);
 
                 if (string.IsNullOrEmpty(lResult) || lResult.Contains("<fault"))
                 {

@@ -590,11 +590,11 @@ namespace WEB2API
                 string lHotelCode = SPMS2CRS.ChannelProperty.GetChannelPropHotelCode(pChannelPropertyID);
 
                 List<ExtraHeader> eh = new List<ExtraHeader>();
-                eh.Add(new ExtraHeader("Authorization", "Basic " + WEB2API.getAuthentication(new SPMS2CRS.SdlVenue(), 84, true, lHotelCode)));
+                eh.Add(new ExtraHeader("Authorization", "Basic " + WEB2API.getAuthentication(new SPMS2CRS.SdlVenue(), (int)SPMS2CRS.SdlDB.ChannelID.BookingCom, true, lHotelCode)));
 
                 RequestStruct rs = new RequestStruct();
                 rs.ExtraHeaders = eh;
-                rs.ChannelID = 84;
+                rs.ChannelID = (int)SPMS2CRS.SdlDB.ChannelID.BookingCom;
                 rs.HotelCode = lHotelCode;
                 rs.LogType = SPMS2CRS.SdlDB.LogType.Inventory;
                 rs.Method = "GET";
@@ -784,11 +784,11 @@ namespace WEB2API
                 string data = WEB2API.ConvertJsonToString(lPostBody);
 
                 List<ExtraHeader> eh = new List<ExtraHeader>();
-                eh.Add(new ExtraHeader("Authorization", "Basic " + WEB2API.getAuthentication(new SPMS2CRS.SdlVenue(), 84, true, lHotelCode)));
+                eh.Add(new ExtraHeader("Authorization", "Basic " + WEB2API.getAuthentication(new SPMS2CRS.SdlVenue(), (int)SPMS2CRS.SdlDB.ChannelID.BookingCom, true, lHotelCode)));
 
                 RequestStruct rs = new RequestStruct();
                 rs.ExtraHeaders = eh;
-                rs.ChannelID = 84;
+                rs.ChannelID = (int)SPMS2CRS.SdlDB.ChannelID.BookingCom;
                 rs.HotelCode = lHotelCode;
                 rs.LogType = SPMS2CRS.SdlDB.LogType.Inventory;
                 rs.Method = "POST";

@@ -34,7 +34,7 @@ namespace WEB2API
             lReturn.FeePolicies = new List<SdlFeePolicies>();
 
             lReturn.ChannelProperty.HotelCode = pHotelCode;
-            lReturn.ChannelProperty.ChannelID = 84;
+            lReturn.ChannelProperty.ChannelID = (int)SdlDB.ChannelID.BookingCom;
 
 
             try
@@ -44,12 +44,12 @@ namespace WEB2API
                 lPostData.Append("<HotelDescriptiveInfo HotelCode=\"" + pHotelCode + "\"></HotelDescriptiveInfo>");
                 lPostData.Append("</HotelDescriptiveInfos></OTA_HotelDescriptiveInfoRQ>");
 
-                List<ExtraHeader> lHeaders = new List<ExtraHeader> { new ExtraHeader("Authorization", "Basic " + WEB2API.getAuthentication(new SdlVenue(), 84, true, pHotelCode)) };
+                List<ExtraHeader> lHeaders = new List<ExtraHeader> { new ExtraHeader("Authorization", "Basic " + WEB2API.getAuthentication(new SdlVenue(), (int)SdlDB.ChannelID.BookingCom, true, pHotelCode)) };
                 string lResult = WEB2API.doWebRequest(new RequestStruct
                 {
                     VenueID = pVenueID,
                     ExtraHeaders = lHeaders,
-                    ChannelID = 84,
+                    ChannelID = (int)SdlDB.ChannelID.BookingCom,
                     LogType = SdlDB.LogType.PMS,
                     HotelCode = pHotelCode,
                     Method = "POST",

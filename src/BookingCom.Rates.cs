@@ -74,7 +74,7 @@ namespace WEB2API
             try
             {
                 SdlVenueChannel v = new SdlVenueChannel();
-                v.load(84, pVenueID);
+                v.load((int)SdlDB.ChannelID.BookingCom, pVenueID);
                 if (v.Rates == null || v.Rates.Count <= 0)
                 {
                     pMessage = "please upload rates first";
@@ -235,7 +235,7 @@ namespace WEB2API
                     }
                 }
                 xmlStr.Append("</RatePlans></OTA_HotelRatePlanNotifRQ>");
-                results = WEB2API.doWebRequest(pVenue, pHotelCode, xmlStr.ToString(), 84, mRateURL, true);
+                results = WEB2API.doWebRequest(pVenue, pHotelCode, xmlStr.ToString(), (int)SdlDB.ChannelID.BookingCom, mRateURL, true);
 
                 if (!String.IsNullOrEmpty(results) && results.ToLower().Contains("success"))
                 {
@@ -366,7 +366,7 @@ namespace WEB2API
                 xmlStr.Append("<RatePlan RatePlanNotifType=\"Remove\" RatePlanCode=\"" + pRate.RateCode + "\">");
                 xmlStr.Append("<Description Name=\"" + System.Security.SecurityElement.Escape(pRate.RateName) + "\"/></RatePlan>");
                 xmlStr.Append("</RatePlans></OTA_HotelRatePlanNotifRQ>");
-                results = WEB2API.doWebRequest(pVenue, pHotelCode, xmlStr.ToString(), 84, mRateURL, true);
+                results = WEB2API.doWebRequest(pVenue, pHotelCode, xmlStr.ToString(), (int)SdlDB.ChannelID.BookingCom, mRateURL, true);
 
                 if (String.IsNullOrEmpty(results) || results.ToLower().Contains("error"))
                 {
@@ -419,7 +419,7 @@ namespace WEB2API
 
             try
             {
-                String results = WEB2API.doWebRequest(pVenue, pHotelCode, String.Empty, 84, mGetRateURL, false);
+                String results = WEB2API.doWebRequest(pVenue, pHotelCode, String.Empty, (int)SdlDB.ChannelID.BookingCom, mGetRateURL, false);
                 XmlNodeList rateNodes;
 
                 if (String.IsNullOrEmpty(results) || results.ToLower().Contains("error"))

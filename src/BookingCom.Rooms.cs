@@ -39,7 +39,7 @@ namespace WEB2API
                 pHotelCode = pDetails.ChannelProperty == null ? string.Empty : pDetails.ChannelProperty.HotelCode;
                 string pVenueType = pChannelPropertyID > 0 ? pDetails.ChannelProperty.VenueType : pVenue.VenueType;
 
-                mWebRoomTypes = SdlRoomType.LoadAll(pDetails.VenueID, 84);
+                mWebRoomTypes = SdlRoomType.LoadAll(pDetails.VenueID, (int)SdlDB.ChannelID.BookingCom);
                 mWebRoomTypes = mWebRoomTypes == null ? mWebRoomTypes : mWebRoomTypes.Where(W => W.ChannelPropertyID == pChannelPropertyID).ToArray();
                 if (mWebRoomTypes != null && mWebRoomTypes.Length > 0)
                 {
@@ -54,7 +54,7 @@ namespace WEB2API
                             }
                         }
                         //reload roomtypes
-                        mWebRoomTypes = SdlRoomType.LoadAll(pDetails.VenueID, 84);
+                        mWebRoomTypes = SdlRoomType.LoadAll(pDetails.VenueID, (int)SdlDB.ChannelID.BookingCom);
                         mWebRoomTypes = mWebRoomTypes == null ? mWebRoomTypes : mWebRoomTypes.Where(W => W.ChannelPropertyID == pChannelPropertyID).ToArray();
                     }
                     else
@@ -468,7 +468,7 @@ namespace WEB2API
                 }
                 sb.Append("</SellableProducts></OTA_HotelInvNotifRQ>");
 
-                pXMLResult = WEB2API.doWebRequest(pVenue, pHotelCode, sb.ToString(), 84, mRoomURL);
+                pXMLResult = WEB2API.doWebRequest(pVenue, pHotelCode, sb.ToString(), (int)SdlDB.ChannelID.BookingCom, mRoomURL);
 
                 if (!string.IsNullOrEmpty(pXMLResult) && pXMLResult.ToLower().Contains("success"))
                 {
@@ -479,7 +479,7 @@ namespace WEB2API
                             return false;
                         }
                         int pChannelPropertyID = mWebRoomTypes[0].ChannelPropertyID;
-                        mWebRoomTypes = SdlRoomType.LoadAll(pVenue.VenueID, 84);
+                        mWebRoomTypes = SdlRoomType.LoadAll(pVenue.VenueID, (int)SdlDB.ChannelID.BookingCom);
                         mWebRoomTypes = mWebRoomTypes?.Where(W => W.ChannelPropertyID == pChannelPropertyID).ToArray();
                     }
                 }
@@ -669,7 +669,7 @@ namespace WEB2API
                     "</SellableProduct>");
                 sb.Append("</SellableProducts></OTA_HotelInvNotifRQ>");
 
-                pXMLResult = WEB2API.doWebRequest(pVenue, pHotelCode, sb.ToString(), 84, mRoomURL);
+                pXMLResult = WEB2API.doWebRequest(pVenue, pHotelCode, sb.ToString(), (int)SdlDB.ChannelID.BookingCom, mRoomURL);
 
                 if (string.IsNullOrEmpty(pXMLResult) || pXMLResult.ToLower().Contains("error"))
                 {
@@ -732,7 +732,7 @@ namespace WEB2API
             pExistingRooms = new List<BookingComRooms>();
             try
             {
-                pXMLResult = WEB2API.doWebRequest(pVenue, pHotelCode, string.Empty, 84, mGetRoomURL, false);
+                pXMLResult = WEB2API.doWebRequest(pVenue, pHotelCode, string.Empty, (int)SdlDB.ChannelID.BookingCom, mGetRoomURL, false);
                 if (!string.IsNullOrEmpty(pXMLResult))
                 {
                     if ((pXMLResult.ToLower().Contains("fault") && !pXMLResult.ToLower().Contains("default")) || pXMLResult.ToLower().Contains("error"))
