@@ -432,9 +432,9 @@ namespace WEB2API
                     lNodes = WEB2API.GetNodes(pError, "Error");
                     if (lNodes != null && lNodes.Count > 0)
                     {
-                        foreach (var node in lNodes)
+                        foreach (XmlNode node in lNodes)
                         {
-                            string lNode = WEB2API.GetSingleNode((XmlNode)node, "@ShortText");
+                            string lNode = WEB2API.GetSingleNode(node, "@ShortText");
                             if (!string.IsNullOrEmpty(lNode))
                                 lMessage += "\n" + lNode;
                         }
@@ -445,9 +445,9 @@ namespace WEB2API
                     lNodes = WEB2API.GetNodes(pError, "fault");
                     if (lNodes != null && lNodes.Count > 0)
                     {
-                        foreach (var node in lNodes)
+                        foreach (XmlNode node in lNodes)
                         {
-                            string lNode = WEB2API.GetSingleNode((XmlNode)node, "@string");
+                            string lNode = WEB2API.GetSingleNode(node, "@string");
                             if (!string.IsNullOrEmpty(lNode))
                                 lMessage += "\n" + lNode;
                         }

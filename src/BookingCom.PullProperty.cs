@@ -212,7 +212,7 @@ namespace WEB2API
                         {
                             if (!lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["FacilityInfo"]["GuestRooms"].IsNullOrEmpty() && !lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["FacilityInfo"]["GuestRooms"]["GuestRoom"].IsNullOrEmpty())
                             {
-                                var lBDCRoomTypeCodes = (SdlDB.BDCRoomTypeCodes[])Enum.GetValues(typeof(SdlDB.BDCRoomTypeCodes)).Cast<SdlDB.BDCRoomTypeCodes>();
+                                var lBDCRoomTypeCodes = (SdlDB.BDCRoomTypeCodes[])Enum.GetValues(typeof(SdlDB.BDCRoomTypeCodes));
                                 foreach (JToken lGuestRooms in lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["FacilityInfo"]["GuestRooms"].Children().ToList())
                                 {
                                     foreach (JToken lGuestRoom in getArray(lGuestRooms, "GuestRoom"))

@@ -347,7 +347,7 @@ namespace WEB2API
                 List<SPMS2CRS.SdlReservation> RoomReservation = new List<SPMS2CRS.SdlReservation>();
                 if (pData.ReservationID > 0)
                 {
-                    List<SqlParameter> sqlParams = new List<SqlParameter> { new SqlParameter("@WebResNumber", (object)pData.WebResNumber ?? string.Empty) };
+                    List<SqlParameter> sqlParams = new List<SqlParameter> { new SqlParameter("@WebResNumber", pData.WebResNumber ?? string.Empty) };
                     RoomReservation = ILooseReservation.load($"WHERE VenueID = {pData.VenueID} AND ChannelID = {(int)SPMS2CRS.SdlDB.ChannelID.BookingComLTG} AND ReservationID = '{pData.ReservationID}' AND WebResNumber=@WebResNumber", sqlParams);
                 }
                 else

@@ -26,9 +26,8 @@ namespace WEB2API
             String Password = String.Empty;
             Boolean error = false;
 
-            int venueID = pVenueID;
-            Username = SdlVenues.getUserName(venueID,SPMS2CRS.SdlReservation.SyncType.BookingCom);
-            Password = SdlVenues.getPassword(venueID,SPMS2CRS.SdlReservation.SyncType.BookingCom);
+            Username = SdlVenues.getUserName(pVenueID,SPMS2CRS.SdlReservation.SyncType.BookingCom);
+            Password = SdlVenues.getPassword(pVenueID,SPMS2CRS.SdlReservation.SyncType.BookingCom);
 
             if (String.IsNullOrEmpty(Username) || String.IsNullOrEmpty(Password))
             {
@@ -36,10 +35,10 @@ namespace WEB2API
             }
             
 
-            List<SdlRoomType.RoomInfo> hotelInfos = SdlRoomType.GetRoomInfos(SdlReservation.SyncType.BookingCom, venueID, false);
+            List<SdlRoomType.RoomInfo> hotelInfos = SdlRoomType.GetRoomInfos(SdlReservation.SyncType.BookingCom, pVenueID, false);
             String returnString = String.Empty;
             List<String> hotelIDs = new List<String>();
-            String venueName = SdlVenue.GetVenueName(venueID);
+            String venueName = SdlVenue.GetVenueName(pVenueID);
             if (hotelInfos != null && hotelInfos.Count > 0)
             {
                 foreach (SdlRoomType.RoomInfo hotelInfo in hotelInfos)
@@ -98,7 +97,7 @@ namespace WEB2API
                                                 error = true;
                                             }
 
-                                            SdlDB.WriteLog(error ? "ERROR - " + responseFromServer : responseFromServer, venueID, SdlDB.LogType.BOOKINGDOTCOM, false);
+                                            SdlDB.WriteLog(error ? "ERROR - " + responseFromServer : responseFromServer, pVenueID, SdlDB.LogType.BOOKINGDOTCOM, false);
                                         }
                                     }
                                 }
@@ -107,11 +106,11 @@ namespace WEB2API
                         }
                         catch (WebException webEx)
                         {
-                            SdlDB.APIWriteLog(venueID, webEx, SPMS2CRS.SdlDB.LogType.BOOKINGDOTCOM);
+                            SdlDB.APIWriteLog(pVenueID, webEx, SPMS2CRS.SdlDB.LogType.BOOKINGDOTCOM);
                         }
                         catch (Exception ex)
                         {
-                            SdlDB.APIWriteLog(venueID, ex, SPMS2CRS.SdlDB.LogType.BOOKINGDOTCOM);
+                            SdlDB.APIWriteLog(pVenueID, ex, SPMS2CRS.SdlDB.LogType.BOOKINGDOTCOM);
                         }
 
                         if (!String.IsNullOrEmpty(responseFromServer) && !error)
@@ -149,12 +148,10 @@ namespace WEB2API
 
             Boolean error = false;
 
-            int venueID = pVenueID;
-
-            List<SdlRoomType.RoomInfo> hotelInfos = SdlRoomType.GetRoomInfos(SdlReservation.SyncType.Agoda, venueID, false);
+            List<SdlRoomType.RoomInfo> hotelInfos = SdlRoomType.GetRoomInfos(SdlReservation.SyncType.Agoda, pVenueID, false);
             String returnString = String.Empty;
             List<String> hotelIDs = new List<String>();
-            String venueName = SdlVenue.GetVenueName(venueID);
+            String venueName = SdlVenue.GetVenueName(pVenueID);
             if (hotelInfos != null && hotelInfos.Count > 0)
             {
                 foreach (SdlRoomType.RoomInfo hotelInfo in hotelInfos)
@@ -175,7 +172,7 @@ namespace WEB2API
                         responseFromServer = String.Empty; error = false;
                         try
                         {
-                            HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(SdlVenues.GetServiceURL(venueID, SdlReservation.SyncType.Agoda));
+                            HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(SdlVenues.GetServiceURL(pVenueID, SdlReservation.SyncType.Agoda));
                             webRequest.Method = "POST";
                             webRequest.ContentType = "text/xml";
                             webRequest.KeepAlive = false;
@@ -188,7 +185,7 @@ namespace WEB2API
                                          "</criteria>" +
                                          "</request>";
 
-                            SdlDB.WriteLog(XML, venueID, SdlDB.LogType.AGODA, false);
+                            SdlDB.WriteLog(XML, pVenueID, SdlDB.LogType.AGODA, false);
 
                             byte[] byteArray = Encoding.UTF8.GetBytes(XML);
 
@@ -217,7 +214,7 @@ namespace WEB2API
                                                 error = true;
                                             }
 
-                                            SdlDB.WriteLog(error ? "ERROR - " + responseFromServer : responseFromServer, venueID, SdlDB.LogType.AGODA, false);
+                                            SdlDB.WriteLog(error ? "ERROR - " + responseFromServer : responseFromServer, pVenueID, SdlDB.LogType.AGODA, false);
                                         }
                                     }
                                 }
@@ -226,11 +223,11 @@ namespace WEB2API
                         }
                         catch (WebException webEx)
                         {
-                            SdlDB.APIWriteLog(venueID, webEx, SPMS2CRS.SdlDB.LogType.AGODA);
+                            SdlDB.APIWriteLog(pVenueID, webEx, SPMS2CRS.SdlDB.LogType.AGODA);
                         }
                         catch (Exception ex)
                         {
-                            SdlDB.APIWriteLog(venueID, ex, SdlDB.LogType.AGODA);
+                            SdlDB.APIWriteLog(pVenueID, ex, SdlDB.LogType.AGODA);
                         }
 
                         if (!String.IsNullOrEmpty(responseFromServer) && !error)
@@ -243,9 +240,9 @@ namespace WEB2API
                                 XmlElement xmlResponse = xmldoc.DocumentElement;
                                 XmlNodeList propertyNodes = xmlResponse.GetElementsByTagName("property");
                                 string actualHotelId = string.Empty;
-                                foreach (var propertyNode in propertyNodes)
+                                foreach (XmlNode propertyNode in propertyNodes)
                                 {
-                                    actualHotelId = ((XmlNode)propertyNode).Attributes["name"].Value;
+                                    actualHotelId = propertyNode.Attributes["name"].Value;
                                     if (!string.IsNullOrEmpty(actualHotelId))
                                     {
                                         break;
@@ -294,11 +291,9 @@ namespace WEB2API
 
             Boolean error = false;
 
-            int venueID = pVenueID;
-
-            List<SdlRoomType.RoomInfo> hotelInfos = SdlRoomType.GetRoomInfos(SdlReservation.SyncType.MyAllocator, venueID, false);
+            List<SdlRoomType.RoomInfo> hotelInfos = SdlRoomType.GetRoomInfos(SdlReservation.SyncType.MyAllocator, pVenueID, false);
             List<String> hotelIDs = new List<String>();
-            SdlVenues.APIVenue venue = SdlVenues.getAPIVenue(venueID);
+            SdlVenues.APIVenue venue = SdlVenues.getAPIVenue(pVenueID);
 
             RateRule.GetIntegratorCodes(SdlDB.ChannelID.MYAllocator, -1);
             if (hotelInfos != null && hotelInfos.Count > 0)
@@ -327,7 +322,7 @@ namespace WEB2API
                         http.KeepAlive = false;
                         string jsonText = SPMS2CRS.SRS.GetMyAllocatorRequest(SPMS2CRS.SRS.MyAllocatorRequests.CODES, venue.MyAllocatorUserToken, hotelInfo.HotelCode);
 
-                        SPMS2CRS.SdlDB.WriteLog(HideSecret(jsonText, venue.MyAllocatorUserToken), venueID, SdlDB.LogType.MYALLOCATOR, false);
+                        SPMS2CRS.SdlDB.WriteLog(HideSecret(jsonText, venue.MyAllocatorUserToken), pVenueID, SdlDB.LogType.MYALLOCATOR, false);
                         byte[] byteArray = Encoding.UTF8.GetBytes(jsonText);
 
                         http.ContentLength = byteArray.Length;
@@ -358,7 +353,7 @@ namespace WEB2API
                                                 error = true;
                                             }
 
-                                            SdlDB.WriteLog(error ? "ERROR - " + responseFromServer : responseFromServer, venueID, SdlDB.LogType.MYALLOCATOR, false);
+                                            SdlDB.WriteLog(error ? "ERROR - " + responseFromServer : responseFromServer, pVenueID, SdlDB.LogType.MYALLOCATOR, false);
                                         }
                                     }
                                 }
@@ -418,9 +413,7 @@ namespace WEB2API
 
             Boolean error = false;
 
-            int venueID = pVenueID;
-
-            SdlVenues.APIVenue venue = SdlVenues.getAPIVenue(venueID);
+            SdlVenues.APIVenue venue = SdlVenues.getAPIVenue(pVenueID);
             RateRule.GetIntegratorCodes(SdlDB.ChannelID.MYAllocator, -1);
 
             HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create(mMyAllocatorURL + "/pms/v201804/json/PropertyList");
@@ -432,7 +425,7 @@ namespace WEB2API
             http.KeepAlive = false;
             string jsonText = SPMS2CRS.SRS.GetMyAllocatorRequest(SPMS2CRS.SRS.MyAllocatorRequests.HOTELSLIST, venue.MyAllocatorUserToken, string.Empty);
 
-            SPMS2CRS.SdlDB.WriteLog(HideSecret(jsonText, venue.MyAllocatorUserToken), venueID, SdlDB.LogType.MYALLOCATOR, false);
+            SPMS2CRS.SdlDB.WriteLog(HideSecret(jsonText, venue.MyAllocatorUserToken), pVenueID, SdlDB.LogType.MYALLOCATOR, false);
             byte[] byteArray = Encoding.UTF8.GetBytes(jsonText);
 
             http.ContentLength = byteArray.Length;
@@ -463,7 +456,7 @@ namespace WEB2API
                                     error = true;
                                 }
 
-                                SdlDB.WriteLog(error ? "ERROR - " + responseFromServer : responseFromServer, venueID, SdlDB.LogType.MYALLOCATOR, false);
+                                SdlDB.WriteLog(error ? "ERROR - " + responseFromServer : responseFromServer, pVenueID, SdlDB.LogType.MYALLOCATOR, false);
                             }
                         }
                     }
