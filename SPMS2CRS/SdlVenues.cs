@@ -55,10 +55,10 @@ namespace SPMS2CRS
             return SdlDB.Load<string>("SELECT " + SdlDB.Channel(pSyncType) + "ServiceURL FROM Venue WHERE VenueID = @p0", pVenueID).FirstOrDefault();
         }
 
-        /// <summary>The venue's PayGate id; its PayGate password comes back through pHeraldScript.</summary>
-        public static long GetPayGateCompanyID(int pVenueID, int pChannelID, ref string pHeraldScript)
+        /// <summary>The venue's PayGate id; its PayGate password comes back through pPassword.</summary>
+        public static long GetPayGateCompanyID(int pVenueID, int pChannelID, ref string pPassword)
         {
-            pHeraldScript = SdlDB.Load<string>("SELECT PayGatePassword FROM Venue WHERE VenueID = @p0", pVenueID).FirstOrDefault();
+            pPassword = SdlDB.Load<string>("SELECT PayGatePassword FROM Venue WHERE VenueID = @p0", pVenueID).FirstOrDefault();
             return SdlDB.Load<long>("SELECT IFNULL(PayGateID, 0) FROM Venue WHERE VenueID = @p0", pVenueID).FirstOrDefault();
         }
     }

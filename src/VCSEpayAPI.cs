@@ -261,9 +261,9 @@ namespace WEB2API
         public static String DoPayGatePayment(int pVenueID, int pChannelID, string pVcsRefNum, String replacedUrl, decimal pAmount, out String pError)
         {
             pError = string.Empty;
-            String heraldScript = String.Empty;
-            long _PayGateID = SdlVenues.GetPayGateCompanyID(pVenueID, pChannelID, ref heraldScript);
-            if (_PayGateID <= 0 || String.IsNullOrEmpty(heraldScript))
+            String _PayGatePassword = String.Empty;
+            long _PayGateID = SdlVenues.GetPayGateCompanyID(pVenueID, pChannelID, ref _PayGatePassword);
+            if (_PayGateID <= 0 || String.IsNullOrEmpty(_PayGatePassword))
             {
                 pError = "Property not authorised to use PayGate";
                 return String.Empty;
@@ -273,7 +273,7 @@ namespace WEB2API
             {
                 SdlTempBooking _booking = new SdlTempBooking();
                 _booking.load(_BookIDs[0]);
-                return DoPayGatePayment(pVenueID, pChannelID, replacedUrl, _booking.Title, _booking.FirstName, _booking.LastName, _booking.Email, _booking.Country, pVcsRefNum, pAmount, _PayGateID, heraldScript, out pError);
+                return DoPayGatePayment(pVenueID, pChannelID, replacedUrl, _booking.Title, _booking.FirstName, _booking.LastName, _booking.Email, _booking.Country, pVcsRefNum, pAmount, _PayGateID, _PayGatePassword, out pError);
             }
             else
             {
