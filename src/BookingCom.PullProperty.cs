@@ -255,21 +255,21 @@ namespace WEB2API
                                                 foreach (JToken lAmenity in lListAmenity)
                                                 {
                                                     Int32 bookingComFacilityID = Convert.ToInt32(lAmenity["@RoomAmenityCode"]);
-                                                    String facilitypayload = getRoomAmenity(bookingComFacilityID.ToString());
-                                                    if (!String.IsNullOrEmpty(facilitypayload))
+                                                    String facilityName = getRoomAmenity(bookingComFacilityID.ToString());
+                                                    if (!String.IsNullOrEmpty(facilityName))
                                                     {
-                                                        if (SdlDB.ListIsNullOrEmpty(lReturn.ChannelProperty.FacilitiesProvided) || !lReturn.ChannelProperty.FacilitiesProvided.Contains(facilitypayload))
-                                                            lReturn.ChannelProperty.FacilitiesProvided.Add(facilitypayload);
+                                                        if (SdlDB.ListIsNullOrEmpty(lReturn.ChannelProperty.FacilitiesProvided) || !lReturn.ChannelProperty.FacilitiesProvided.Contains(facilityName))
+                                                            lReturn.ChannelProperty.FacilitiesProvided.Add(facilityName);
                                                     }
 
                                                     if (bookingComFacilityID > 0)
                                                     {
                                                         if (SdlDB.ListIsNullOrEmpty(lRoom.Facilities) || !lRoom.Facilities.Any(A => A.BookingComFacilityID == bookingComFacilityID))
                                                         {
-                                                            SdlRoomType.RoomTypeFacility lRoomType = new SdlRoomType.RoomTypeFacility();
-                                                            lRoomType.BookingComFacilityID = bookingComFacilityID;
-                                                            lRoomType.Description = facilitypayload;
-                                                            lRoom.Facilities.Add(lRoomType);
+                                                            SdlRoomType.RoomTypeFacility lFacility = new SdlRoomType.RoomTypeFacility();
+                                                            lFacility.BookingComFacilityID = bookingComFacilityID;
+                                                            lFacility.Description = facilityName;
+                                                            lRoom.Facilities.Add(lFacility);
                                                         }
                                                     }
                                                 }
@@ -570,9 +570,9 @@ namespace WEB2API
                             && !lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["AffiliationInfo"]["Awards"]["Award"].IsNullOrEmpty()
                             && !lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["AffiliationInfo"]["Awards"]["Award"]["@Rating"].IsNullOrEmpty())
                         {
-                            Decimal star_graxing = Convert.ToDecimal(lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["AffiliationInfo"]["Awards"]["Award"]["@Rating"].ToString(), System.Globalization.CultureInfo.GetCultureInfo("en"));
-                            star_graxing = Math.Floor(star_graxing);
-                            lReturn.ChannelProperty.StarGrading = (int)star_graxing;
+                            Decimal lStarGrading = Convert.ToDecimal(lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["AffiliationInfo"]["Awards"]["Award"]["@Rating"].ToString(), System.Globalization.CultureInfo.GetCultureInfo("en"));
+                            lStarGrading = Math.Floor(lStarGrading);
+                            lReturn.ChannelProperty.StarGrading = (int)lStarGrading;
                         }
 
                         if (!lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["ContactInfos"].IsNullOrEmpty() && !lJsonParentObject["HotelDescriptiveContents"]["HotelDescriptiveContent"]["ContactInfos"]["ContactInfo"].IsNullOrEmpty())
