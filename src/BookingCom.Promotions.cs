@@ -131,7 +131,7 @@ namespace WEB2API
 						}
 						//otherwise, will be re-/created in BDC
 						List<SdlRoomType.RoomInfo> lTheseRooms = lHotelRooms.Where(R => pPromotions[c].Rooms.Contains(R.ProductTypeID)).ToList();
-                        List<SdhRate.RateCodeInfo> lRates2 = lHotelRates.Where(R => pPromotions[c].Rates.Contains(R.RateNameID)).ToList();
+                        List<SdhRate.RateCodeInfo> lTheseRates = lHotelRates.Where(R => pPromotions[c].Rates.Contains(R.RateNameID)).ToList();
 						//Construct the promotion XML
 						StringBuilder lXML = new StringBuilder();
 						//Provide the external_code if it is been uptaded/re-created.
@@ -189,32 +189,32 @@ namespace WEB2API
 							}
 							lXML.Append("</additional_dates>");
 						}
-						List<String> lConvertedInts = new List<String>();
+						List<String> lAddedCodes = new List<String>();
 						if (!SdlDB.ListIsNullOrEmpty(lTheseRooms))
 						{
 							lXML.Append("<rooms>");
 							for (int cc = 0; cc < lTheseRooms.Count; cc++)
 							{
-								if (!lConvertedInts.Contains(lTheseRooms[cc].RoomCode))
+								if (!lAddedCodes.Contains(lTheseRooms[cc].RoomCode))
 								{
-									lConvertedInts.Add(lTheseRooms[cc].RoomCode);
+									lAddedCodes.Add(lTheseRooms[cc].RoomCode);
 									lXML.Append("<room id=\"" + SecurityElement.Escape(lTheseRooms[cc].RoomCode) + "\"/>");
 								}
 							}
 							lXML.Append("</rooms>");
 						}
-						if (!SdlDB.ListIsNullOrEmpty(lRates2))
+						if (!SdlDB.ListIsNullOrEmpty(lTheseRates))
 						{
-							lConvertedInts = new List<string>();
+							lAddedCodes = new List<string>();
 							lXML.Append("<parent_rates>");
-							for (int cc = 0; cc < lRates2.Count; cc++)
+							for (int cc = 0; cc < lTheseRates.Count; cc++)
 							{
-								if (lTheseRooms.Any(D=>D.RateCodeID == lRates2[cc].RateCodeID))
+								if (lTheseRooms.Any(D=>D.RateCodeID == lTheseRates[cc].RateCodeID))
 								{
-									if (!lConvertedInts.Contains(lRates2[cc].RateCode))
+									if (!lAddedCodes.Contains(lTheseRates[cc].RateCode))
 									{
-										lConvertedInts.Add(lRates2[cc].RateCode);
-										lXML.Append("<parent_rate id=\"" + SecurityElement.Escape(lRates2[cc].RateCode) + "\"/>");
+										lAddedCodes.Add(lTheseRates[cc].RateCode);
+										lXML.Append("<parent_rate id=\"" + SecurityElement.Escape(lTheseRates[cc].RateCode) + "\"/>");
 									}
 								}
 							}
@@ -223,20 +223,20 @@ namespace WEB2API
 						lXML.Append("<discount value=\"" + pPromotions[c].Discount.ToString("0.00") + "\" />");
 						lXML.Append("</promotion>");
 
-						string lErr = WEB2API.doWebRequest(lVenue, hotelCode, lXML.ToString(), (int)SdlDB.ChannelID.BookingCom, mPromotionsURL);
+						string lResponse = WEB2API.doWebRequest(lVenue, hotelCode, lXML.ToString(), (int)SdlDB.ChannelID.BookingCom, mPromotionsURL);
 
-						if (string.IsNullOrEmpty(lErr) || !lErr.ToLower().Contains("<id>"))
+						if (string.IsNullOrEmpty(lResponse) || !lResponse.ToLower().Contains("<id>"))
 						{
-							string lErrorMessage = retrieveErrorMessage(lErr);
+							string lErrorMessage = retrieveErrorMessage(lResponse);
 							if (string.IsNullOrEmpty(lErrorMessage)) { lErrorMessage = mContactSupport; }
 							pMessage = "Error creating/updating promotions on Booking.Com.\n" + lErrorMessage;
 							return false;
 						}
 						else
 						{
-							lErr = lErr.Substring(lErr.IndexOf("<id>") + 4);
-							lErr = lErr.Substring(0, lErr.IndexOf("<"));
-							pPromotions[c].BDCPromoNumber = lErr;
+							lResponse = lResponse.Substring(lResponse.IndexOf("<id>") + 4);
+							lResponse = lResponse.Substring(0, lResponse.IndexOf("<"));
+							pPromotions[c].BDCPromoNumber = lResponse;
 							if (!BDCPromotion.Save(pPromotions[c]))
 							{
 								pMessage = "Error saving promotion";
@@ -460,19 +460,19 @@ namespace WEB2API
 								}
 								lPromotion.RequireCC = !binaryToBool(WEB2API.GetSingleNode(lNodeList[cNodes], "@no_cc_promotion"));
 								lPromotion.Rooms = new List<int>();
-                                XmlNodeList lRadesNodeList = WEB2API.GetNodes(lNodeList[cNodes].OuterXml, "room");
-                                if (lRadesNodeList != null && lRadesNodeList.Count > 0)
+                                XmlNodeList lRoomsNodeList = WEB2API.GetNodes(lNodeList[cNodes].OuterXml, "room");
+                                if (lRoomsNodeList != null && lRoomsNodeList.Count > 0)
                                 {
 
-                                    for (int d = 0; d < lRadesNodeList.Count; d++)
+                                    for (int d = 0; d < lRoomsNodeList.Count; d++)
                                     {
-                                        string room = WEB2API.GetSingleNode(lRadesNodeList[d], "@id");
+                                        string room = WEB2API.GetSingleNode(lRoomsNodeList[d], "@id");
                                         if (!string.IsNullOrEmpty(room))
                                         {
-                                            SdlRoomType.RoomInfo rateInfo = pRoomInfos.Find(R => R.RoomCode == room);
-                                            if (rateInfo.ProductTypeID > 0 && !lPromotion.Rooms.Contains(rateInfo.ProductTypeID))
+                                            SdlRoomType.RoomInfo roomInfo = pRoomInfos.Find(R => R.RoomCode == room);
+                                            if (roomInfo.ProductTypeID > 0 && !lPromotion.Rooms.Contains(roomInfo.ProductTypeID))
                                             {
-                                                lPromotion.Rooms.Add(rateInfo.ProductTypeID);
+                                                lPromotion.Rooms.Add(roomInfo.ProductTypeID);
                                             }
                                         }
                                     }
