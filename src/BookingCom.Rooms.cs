@@ -695,34 +695,34 @@ namespace WEB2API
         /// <summary>
         /// Return a Room which matches the provided string
         /// </summary>
-        private static BookingComRooms RoomExistOnBookingCom(List<BookingComRooms> pExistingRooms, string pString, bool pIsRateCode)
+        private static BookingComRooms RoomExistOnBookingCom(List<BookingComRooms> pExistingRooms, string pString, bool pIsRoomCode)
         {
-            BookingComRooms pBDCRate = default(BookingComRooms);
+            BookingComRooms pBDCRoom = default(BookingComRooms);
             if (pExistingRooms != null && pExistingRooms.Count > 0)
             {
-                if (pIsRateCode)
+                if (pIsRoomCode)
                 {
-                    foreach (BookingComRooms pRate in pExistingRooms)
+                    foreach (BookingComRooms pRoom in pExistingRooms)
                     {
-                        if (pRate.RoomCode == pString)
+                        if (pRoom.RoomCode == pString)
                         {
-                            return pRate;
+                            return pRoom;
                         }
                     }
                 }
                 else
                 {
                     //we are looking for a ratename and we need the rate code
-                    foreach (BookingComRooms pRate in pExistingRooms)
+                    foreach (BookingComRooms pRoom in pExistingRooms)
                     {
-                        if (pRate.RoomName == pString)
+                        if (pRoom.RoomName == pString)
                         {
-                            return pRate;
+                            return pRoom;
                         }
                     }
                 }
             }
-            return pBDCRate;
+            return pBDCRoom;
         }
 
         private static bool GetBookingComRooms(ref List<BookingComRooms> pExistingRooms, SdlVenues.APIVenue pVenue, string pHotelCode, out string pMessage)
