@@ -9,7 +9,7 @@ namespace WEB2API
     {
         private static List<string> getOperationTimes(SdlRestaurant restaurant)
         {
-            var timeString = new List<string>();
+            var operationTimes = new List<string>();
             var mon = false;
             var tue = false;
             var wed = false;
@@ -138,10 +138,10 @@ namespace WEB2API
                     time = "Mon='1' " + time;
                     mon = true;
                 }
-                timeString.Add(time);
+                operationTimes.Add(time);
                 handledTo = handledFrom = time = string.Empty;
             }
-            return timeString;
+            return operationTimes;
         }
 
         #region code generator

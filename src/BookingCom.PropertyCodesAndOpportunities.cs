@@ -774,12 +774,12 @@ namespace WEB2API
                 //  ] }
 
                 JObject lPostBody = new JObject();
-                JArray lWholeObj = new JArray();
-                JObject lTextObj = new JObject();
-                lTextObj["opportunity_id"] = pOpportunity.OpportunityID;
-                lTextObj["action"] = pOpportunity.Action;
-                lWholeObj.Add(lTextObj);
-                lPostBody["actions"] = lWholeObj;
+                JArray lActions = new JArray();
+                JObject lAction = new JObject();
+                lAction["opportunity_id"] = pOpportunity.OpportunityID;
+                lAction["action"] = pOpportunity.Action;
+                lActions.Add(lAction);
+                lPostBody["actions"] = lActions;
 
                 string data = WEB2API.ConvertJsonToString(lPostBody);
 

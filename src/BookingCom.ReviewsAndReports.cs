@@ -343,12 +343,12 @@ namespace WEB2API
         {
             try
             {
-                SPMS2CRS.SdlReservation ILooseReservation = new SPMS2CRS.SdlReservation();
+                SPMS2CRS.SdlReservation lReservation = new SPMS2CRS.SdlReservation();
                 List<SPMS2CRS.SdlReservation> RoomReservation = new List<SPMS2CRS.SdlReservation>();
                 if (pData.ReservationID > 0)
                 {
                     List<SqlParameter> sqlParams = new List<SqlParameter> { new SqlParameter("@WebResNumber", pData.WebResNumber ?? string.Empty) };
-                    RoomReservation = ILooseReservation.load($"WHERE VenueID = {pData.VenueID} AND ChannelID = {(int)SPMS2CRS.SdlDB.ChannelID.BookingComLTG} AND ReservationID = '{pData.ReservationID}' AND WebResNumber=@WebResNumber", sqlParams);
+                    RoomReservation = lReservation.load($"WHERE VenueID = {pData.VenueID} AND ChannelID = {(int)SPMS2CRS.SdlDB.ChannelID.BookingComLTG} AND ReservationID = '{pData.ReservationID}' AND WebResNumber=@WebResNumber", sqlParams);
                 }
                 else
                 {
@@ -366,10 +366,10 @@ namespace WEB2API
                         }
                         else
                         {
-                            ILooseReservation = RoomReservation.Find(R => R.CRS_GroupID > 0 && R.CRS_GroupID == R.Row_ReservationID);
-                            if (ILooseReservation != null && ILooseReservation.Row_ReservationID > 0)
+                            lReservation = RoomReservation.Find(R => R.CRS_GroupID > 0 && R.CRS_GroupID == R.Row_ReservationID);
+                            if (lReservation != null && lReservation.Row_ReservationID > 0)
                             {
-                                return BookingComReportNoShow(ILooseReservation, pData.WaiveNoShowFees, true);
+                                return BookingComReportNoShow(lReservation, pData.WaiveNoShowFees, true);
                             }
                         }
                     }

@@ -20,7 +20,7 @@ namespace WEB2API
         private static readonly string mMyAllocatorURL = System.Configuration.ConfigurationManager.AppSettings["MyAllocatorURL"] ?? "https://api.myallocator.com";
         private static string bookingComCodes(int pVenueID)
         {
-            String response = BookingCom.mBookingComURL + "/hotels/xml/roomrates";
+            String url = BookingCom.mBookingComURL + "/hotels/xml/roomrates";
             String responseFromServer = String.Empty;
             String Username = String.Empty;
             String Password = String.Empty;
@@ -59,7 +59,7 @@ namespace WEB2API
                         responseFromServer = String.Empty; error = false;
                         try
                         {
-                            HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(response);
+                            HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(url);
                             webRequest.Method = "POST";
                             webRequest.ContentType = "text/xml";
                             webRequest.Accept = "text/xml";
