@@ -320,8 +320,6 @@ namespace WEB2API
             pMessage = string.Empty;
             try
             {
-                StringBuilder lXMLBuilder = new StringBuilder();
-                
                 string lResult = WEB2API.doWebRequest(pVenue, pHotelCode, string.Empty, (int)SdlDB.ChannelID.BookingCom, mGetPromotionsURL);
 
                 if (string.IsNullOrEmpty(lResult) || lResult.Contains("<fault"))
