@@ -245,7 +245,7 @@ namespace WEB2API
                         return false;
                     }
 
-                    if (!rateNotSaved(pVenue.VenueID, pChannelPropertyID, dbRatecodes, ratesToUpload))
+                    if (!saveUnsavedRateCodes(pVenue.VenueID, pChannelPropertyID, dbRatecodes, ratesToUpload))
                     {
                         pMessage = "Error saving rate codes" + mContactSupport;
                         return false;
@@ -273,7 +273,7 @@ namespace WEB2API
                 return false;
         }
 
-        private static bool rateNotSaved(int pVenueID, int pChannelPropertyID, List<SdhRate.RateCodeInfo> pRateCodeInfos, List<RateCodeStruct> pRatesUpload)
+        private static bool saveUnsavedRateCodes(int pVenueID, int pChannelPropertyID, List<SdhRate.RateCodeInfo> pRateCodeInfos, List<RateCodeStruct> pRatesUpload)
         {
             if (SdlDB.ListIsNullOrEmpty<RateCodeStruct>(pRatesUpload))
                 return false;

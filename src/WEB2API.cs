@@ -49,8 +49,8 @@ namespace WEB2API
             try
             {
                 string URL = string.Empty;
-                using (StreamReader resp = new StreamReader(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "API.config")))
-                    URL = resp.ReadToEnd();
+                using (StreamReader reader = new StreamReader(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "API.config")))
+                    URL = reader.ReadToEnd();
 
                 if (string.IsNullOrEmpty(URL) || !URL.Contains("SERVER="))
                     return string.Empty;
