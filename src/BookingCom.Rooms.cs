@@ -712,7 +712,7 @@ namespace WEB2API
                 }
                 else
                 {
-                    //we are looking for a ratename and we need the rate code
+                    //we are looking for a room name and we need the room code
                     foreach (BookingComRooms pRoom in pExistingRooms)
                     {
                         if (pRoom.RoomName == pString)
